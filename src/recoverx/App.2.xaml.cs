@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RecoveRx
+{
+    public partial class App : Application
+    {
+    }
+}

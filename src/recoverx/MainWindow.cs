@@ -1,0 +1,73 @@
+using MahApps.Metro.Controls;
+using Microsoft.Win32;
+using System;
+using System.Linq;
+using System.Management;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace RecoveRx
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : MetroWindow
+    {
+        /// <summary>
+        /// ボリュームラベルに使えない文字があったら元に戻す
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void volumnLabelTextBox_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            // Checks the whole text, so a disallowed character anywhere in the label triggers the
+            // undo.
+            if (volumnLabelTextBox.Text.Contains("\"") ||
+                volumnLabelTextBox.Text.Contains("\\") ||
+                volumnLabelTextBox.Text.Contains("/") ||
+                volumnLabelTextBox.Text.Contains("?") ||
+                volumnLabelTextBox.Text.Contains("<") ||
+                volumnLabelTextBox.Text.Contains(">") ||
+                volumnLabelTextBox.Text.Contains("*") ||
+                volumnLabelTextBox.Text.Contains("|") ||
+                volumnLabelTextBox.Text.Contains(":")
+                )
+            {
+                // Runs on key up, so the typed character is already in Text; Undo reverts that
+                // last edit.
+                volumnLabelTextBox.Undo();
+            }
+        }
+
+        /// <summary>
+        /// ウィンドウが閉じた時に呼び出されるメソッド
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void MetroWindow_Closed(object sender, EventArgs e)
+        {
+            // Stop the device-change watcher before the process exits.
+            wmiEvent.Stop();
+            // Exit ends the process even if other foreground threads are still running, passing on
+            // the current ExitCode.
+            System.Environment.Exit(System.Environment.ExitCode);
+        }
+
+        /// <summary>
+        /// なぜかそのままだと動かないので
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void DiskListView_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            // SelectionChanged bubbles; marking it handled keeps ancestor handlers from receiving
+            // this list's change.
+            e.Handled = true;
+        }
+
+        private void volumnLabelTextBox_TextChanged(object sender, RoutedEventArgs e)
+        {
+        }
+    }
+}
