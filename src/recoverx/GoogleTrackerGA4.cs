@@ -105,26 +105,26 @@ namespace recoverx
         }
 
         /// <summary>
-        /// Custom keys are merged into the shared param dictionary only long enough to serialize,
+        /// Custom keys are merged into the shared parameters dictionary only long enough to serialize,
         /// then removed, so later events keep only the base parameters. A custom key that already
-        /// existed in param is overwritten and then removed, so it is lost for later calls.
+        /// existed in parameters is overwritten and then removed, so it is lost for later calls.
         /// </summary>
-        public void trackEventAsync(string name, ref Dictionary<string, string> param, Dictionary<string, string> user, Dictionary<string, string> customParams)
+        public void trackEventAsync(string eventName, ref Dictionary<string, string> parameters, Dictionary<string, string> user, Dictionary<string, string> customizeParameters)
         {
-            foreach (KeyValuePair<string, string> param2 in customParams)
+            foreach (KeyValuePair<string, string> param2 in customizeParameters)
             {
-                param[param2.Key] = param2.Value;
+                parameters[param2.Key] = param2.Value;
             }
 
             // Serialization must happen before the custom keys are removed and before the thread
             // starts, because the background thread only sees this finished string and never the
             // mutable dictionaries.
-            string text = ConvertToJSONData(name, user, param);
-            if (customParams.Count != 0)
+            string text = ConvertToJSONData(eventName, user, parameters);
+            if (customizeParameters.Count != 0)
             {
-                foreach (KeyValuePair<string, string> param3 in customParams)
+                foreach (KeyValuePair<string, string> param3 in customizeParameters)
                 {
-                    param.Remove(param3.Key);
+                    parameters.Remove(param3.Key);
                 }
             }
             // Each event gets its own foreground thread, so a slow post can keep the process alive

@@ -200,7 +200,7 @@ namespace recoverx
 
             Console.WriteLine("OnWMIEvent+++");
 
-            Dispatcher.Invoke(new Action(() =>
+            Dispatcher.Invoke(new System.Action(() =>
                 {
                     Recoverpage.getInstance().LoadingBar.Visibility = Visibility.Visible;
                 }));
@@ -212,7 +212,7 @@ namespace recoverx
             /*ListBox 1, can not list Apple APFS Disk*/
             Pages.Recoverpage.getInstance().AddDiskToDiskListView();
 
-            base.Dispatcher.Invoke(new Action(() =>
+            base.Dispatcher.Invoke(new System.Action(() =>
             {
                 ///////////////////////////////////////////////////////////////////
                 //------------Inserting New Device------------------//
@@ -259,7 +259,7 @@ namespace recoverx
                 Format.getInstatnce().updateLayout();
             }
 
-            base.Dispatcher.Invoke(new Action(() =>
+            base.Dispatcher.Invoke(new System.Action(() =>
             {
                 Recoverpage.getInstance().LoadingBar.Visibility = Visibility.Collapsed;
             }));
@@ -518,7 +518,7 @@ namespace recoverx
             }
             Topmost = true;
 
-            DialogText msgPage = new DialogText();
+            MsgDialog msgPage = new MsgDialog();
             ModernDialog updateDialog = new ModernDialog();
             Button confirmButton = new Button
             {
@@ -635,6 +635,7 @@ namespace recoverx
 
 
             aboutLink.DisplayName = recoverx.Resources.Resources.strAbout;
+            HelpLink.DisplayName = recoverx.Resources.Resources.strHelp;
 
         }
 

@@ -3,7 +3,7 @@ namespace recoverx {
     /// Holds the per-category lists of file types the user can select, with one shared instance per
     /// process.
     /// </summary>
-    class RecoveryOption {
+    public class RecoveryOption {
         /// <summary>
         /// This is a struct, so IsChecked must be set through the array element (arr[i].IsChecked).
         /// Setting it on a copy, such as a foreach variable, leaves the array unchanged.

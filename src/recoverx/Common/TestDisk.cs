@@ -433,6 +433,7 @@ namespace recoverx.Common
             public TestDisk.errcode_type_t errcode;
             public IntPtr arch;
             public int part_index;
+            public uint flags;
         }
 
         public struct ph_options

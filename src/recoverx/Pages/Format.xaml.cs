@@ -13,7 +13,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using FirstFloor.ModernUI.Windows.Controls;
 using recoverx.Common;
-using recoverx.Common.TestDisk;
+using static recoverx.Common.TestDisk;
 using recoverx.Resources;
 using static recoverx.Common.DiskBench;
 

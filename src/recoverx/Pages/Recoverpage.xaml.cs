@@ -494,7 +494,7 @@ namespace recoverx.Pages
                                 foreach (ManagementObject logicalDisk in logicalDiskObjs.Get())
                                 {
                                     // Logical information
-                                    partition_t partition;
+                                    partition_t partition = new partition_t();
                                     partition.fsname = "";
                                     partition.blocksize = 0;
                                     partition.part_index = index;
@@ -536,7 +536,7 @@ namespace recoverx.Pages
                                     string[] aa = partitionObj.Path.RelativePath.Split(new char[] { '#', ',' ,'"'});
                                     int diskIndex = Convert.ToInt32(aa[2]);
                                     int partitionIndex = Convert.ToInt32(aa[4]);
-                                    partition_t partition;
+                                    partition_t partition = new partition_t();
                                     partition.fsname = "";
                                     partition.blocksize = 0;
                                     partition.part_index = index;

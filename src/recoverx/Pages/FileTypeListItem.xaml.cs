@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
-namespace RecoveRx
+namespace recoverx.Pages
 {
     /// <summary>
     /// FileTypeListItem.xaml 的互動邏輯
@@ -10,7 +10,7 @@ namespace RecoveRx
     public partial class FileTypeListItem : UserControl
     {
         /// <summary>
-        /// Check box and caption shown in a horizontal row for one file type.
+        /// Check box and caption shown side by side in a grid for one file type.
         /// </summary>
         public FileTypeListItem()
         {
