@@ -1,4 +1,5 @@
 using RecoveRx;
+using recoverx.Common;
 using System;
 using System.Runtime.InteropServices;
 

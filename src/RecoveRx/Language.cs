@@ -7,7 +7,7 @@ namespace RecoveRx
 	/// Holds every piece of user-facing text. The constructor fills all fields once, from the
 	/// installed Windows UI culture.
 	/// </summary>
-	internal class Language
+	public class Language
 	{
 		public string Main_about;
 		public string Main_open;

@@ -512,5 +512,33 @@ namespace RecoveRx
                 return null;
             }), null);
         }
+
+        /// <summary>
+        /// Executes Lock button action: locks the card with the typed password, as
+        /// UnlockButton_Click unlocks it. A lock that reaches the card is followed by a new card
+        /// scan, which reads the lock state back and shows the locked screen; otherwise the lock
+        /// error is shown. Both password fields are cleared at the end on every path.
+        /// </summary>
+        /// <param name="sender">sender object</param>
+        /// <param name="e">RoutedEventsArgs</param>
+        private void LockButton_Click(object sender, RoutedEventArgs e)
+        {
+            Language _language = new Language();
+
+            if (passwordTextBox.Text == "")
+            {
+                messageLabel.Content = _language.Lock_insertPW;
+            }
+            else if (CardLock.SetPwdToLockDevice(ref cardInfo, passwordTextBox.Text) != CARD_LockOn)
+            {
+                messageLabel.Content = _language.Lock_lockErr;
+            }
+            else if (!CardLock_Scan_Worker.IsBusy)
+            {
+                CardLock_Scan_Worker.RunWorkerAsync();
+            }
+            passwordTextBox.Text = "";
+            ConfirmPasswordTextBox.Text = "";
+        }
     }
 }

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using System.Threading;
 using System.Windows.Media.Imaging;
@@ -15,6 +14,7 @@ using System.Windows.Threading;
 using System.IO;
 using System.Windows.Media;
 using System.Management;
+using recoverx.Common;
 namespace RecoveRx
 {
     /// <summary>
@@ -332,7 +332,7 @@ namespace RecoveRx
                 dwRange = (uint)(diskSize / totalsize);
 
                 base.Dispatcher.Invoke(DispatcherPriority.Background,
-                        new DispatcherOperationCallback(e => { FormatPercentProcessBar.Maximum = (float)dwRange; return null; }), null);
+                        new DispatcherOperationCallback(e => { formatProgressBar.Maximum = (float)dwRange; return null; }), null);
 
                 // The volume stays locked for the whole write loop and is unlocked after the last
                 // pass.
@@ -377,7 +377,7 @@ namespace RecoveRx
                         previousTime = currTime;
                         base.Dispatcher.Invoke(DispatcherPriority.Background,
                         new DispatcherOperationCallback(e =>{    
-                            FormatEstimateTime.Content = FormatTime((double)(dwRange - i) * time);
+                            format_estimateTimeLabel.Content = FormatTime((double)(dwRange - i) * time);
                             return null; }), null);
                         // The step index is reported as progress, so the progress bar maximum is
                         // dwRange, set above.

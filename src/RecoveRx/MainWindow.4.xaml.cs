@@ -11,12 +11,10 @@ using System.Management;
 using RecoveRx;
 using System.Threading;
 using System.Windows.Controls.Primitives;
-using MahApps.Metro;                                                                                                          
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
-using MahApps.Metro.Behaviours;
 using Microsoft.Win32;
 using System.Windows.Interop;
+using recoverx.Pages;
 
 namespace RecoveRx
 {
@@ -151,6 +149,16 @@ namespace RecoveRx
             Grid4.Visibility = Visibility.Visible;
             formatButton.IsEnabled = true;
 
+        }
+
+        /// <summary>
+        /// Quick (optimized) format is chosen, also when a tab visit or a device change resets the
+        /// form: the format flags follow the radio buttons, as formatButton_Click sets them.
+        /// </summary>
+        private void OptRadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            isOptimizedFormat = true;
+            isCompleteFormat = false;
         }
 
        #endregion
@@ -472,6 +480,16 @@ namespace RecoveRx
                     fileTypeListItem.CaptionLabel.Content = recoveryOption.all[FileTyeListBox.SelectedIndex][i].caption;
                     OptionListView.Items.Add(fileTypeListItem);
                 }
+        }
+
+        /// <summary>
+        /// The category list only picks which options OptionListView shows, so no command (such
+        /// as the list's Ctrl+A select all) runs on it.
+        /// </summary>
+        private void FileTyeListBox_PreviewCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = false;
+            e.Handled = true;
         }
 
         void TypeCheckBox_Unchecked(object sender, RoutedEventArgs e)

@@ -1,6 +1,5 @@
 namespace RecoveRx
 {
-    using MahApps.Metro;
     using MahApps.Metro.Controls;
     using System;
     using System.Collections.Generic;

@@ -56,13 +56,10 @@ namespace RecoveRx
         private List<TestDisk.partition_t> PartitionList;
         private TestDisk.disk_t currentDisk;
         private TestDisk.partition_t currentPartition;
-        private DiskListItem expandItem;
         private RecoveryOption recoveryOption;
         private ManagementEventWatcher wmiEvent;
         private int[] CalculateRecoveryResult;
         private Dictionary<string, int> RecoveryFiles = new Dictionary<string, int>();
-        private int expandIndex;
-        private int partitionCount; //for format
         private int recoveryStep; //Step mangement
         private int formatCardType;
         private int TabIndex;

@@ -66,6 +66,22 @@ namespace RecoveRx
             e.Handled = true;
         }
 
+        /// <summary>
+        /// A disk scan clears the list and fills it again, so after a layout pass the expanded disk
+        /// row may be gone. Its bookkeeping is then dropped, so that the next click on a disk does
+        /// not remove rows of the new list as the old disk's partitions.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void DiskListView_LayoutUpdated(object sender, EventArgs e)
+        {
+            if (expandItem != null && !DiskListView.Items.Contains(expandItem))
+            {
+                expandItem = null;
+                expandIndex = -1;
+            }
+        }
+
         private void volumnLabelTextBox_TextChanged(object sender, RoutedEventArgs e)
         {
         }

@@ -4,7 +4,7 @@ namespace RecoveRx
 	/// Lists the file types offered for recovery in four groups: picture, video, document and
 	/// others. Each entry's name is the format key, and IsChecked records the user's choice.
 	/// </summary>
-	internal class RecoveryOption
+	public class RecoveryOption
 	{
 		/// <summary>
 		/// This is a struct, so the arrays hold values, not references. Setting IsChecked through
