@@ -244,7 +244,7 @@ namespace recoverx
 
                     Pages.Recoverpage.getInstance().expandIndex = -1;
 
-                    if (Pages.Recoverpage.getInstance().RecoverGrid.Visibility == Visibility.Collapsed)
+                    if (Pages.Recoverpage.getInstance().RecoverGrid.Visibility == Visibility.Hidden)
                     {
                         Recoverpage.getInstance().BtnNext.IsEnabled = true;
                     }

@@ -88,6 +88,9 @@ namespace recoverx.Pages
             FileSelectGrid.Visibility = Visibility.Hidden;
 
             BtnNextText.Text = recoverx.Resources.Resources.next;
+            pathLabel.Content = recoverx.Resources.Resources.select_path_to_save;
+            warningLabel.Text = recoverx.Resources.Resources.msg_not_the_same_device_to_store;
+            isNextClick = false;
 
             // This brings back the page layout if RecoverProcess replaced it.
             this.Content = RecoverpageObject;
@@ -669,6 +672,7 @@ namespace recoverx.Pages
                     //set Disk
                     recoverx.Common.TestDisk.mDisk = currentDisk.device;
                     recoverx.Common.TestDisk.mSavePath = pathText.Text;
+                    global_var.destination_path = pathText.Text;
                     recoverx.Common.TestDisk.mOption = option;
                     recoverx.Common.TestDisk.mPartition = partitionNum.ToString();
 
