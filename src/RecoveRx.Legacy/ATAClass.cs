@@ -18,12 +18,13 @@ namespace ATA
 
         /// <summary>
         /// DataBufferOffset is a ULONG_PTR, so the fields after it and the size differ between a
-        /// 32-bit process (44 bytes) and a 64-bit one (48 bytes).
+        /// 32-bit process (44 bytes) and a 64-bit one (56 bytes).
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct SCSI_PASS_THROUGH
         {
             public ushort Length;
+            public byte ScsiStatus;
             public byte PathId;
             public byte TargetId;
             public byte Lun;

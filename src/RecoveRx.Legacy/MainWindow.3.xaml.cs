@@ -952,6 +952,8 @@ namespace RecoveRx
                 readingSectorLabel.Content = language.Rec_prepare;
             }
             double value = (double)recoveryInfo.sector_offset / (double)recoveryInfo.total_sectors;
+            convertProgressBar.Value = value * convertProgressBar.Maximum;
+            percentageLabel.Content = (int)(value * 100) + "%";
 
             // Recovery is stopped automatically once more than 3 hours (10,800 s) have elapsed.
             if (recoveryInfo.elapsed_time > (3 * 60 * 60)) //3시간지나면 종료            

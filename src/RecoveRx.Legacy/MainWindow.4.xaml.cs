@@ -29,9 +29,11 @@ namespace RecoveRx
         {
             Language language = new Language();
             // SelectionChanged also bubbles up from lists and combo boxes inside the tabs, so it
-            // is marked handled here. The branches below compare the selected item to the tab
-            // items.
+            // is marked handled here, and only the tab control's own change runs the branches
+            // below, which compare the selected item to the tab items.
             e.Handled = true;
+            if (e.OriginalSource != tabControl)
+                return;
             if (((TabControl)sender).SelectedItem == FormatTabItem)
             {
                 // Only one refresh timer runs at a time. The format tab uses diskLabelTimer, the
