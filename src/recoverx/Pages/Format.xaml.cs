@@ -400,6 +400,8 @@ namespace recoverx.Pages
             {
                 OptRadioButton.IsChecked = true;
                 ComboBoxFormatType.SelectedIndex = 0;
+                // Index 0 may already be selected, which raises no change event.
+                ComboBoxFormatType_SelectionChanged(ComboBoxFormatType, null);
                 LabelGrid.Visibility = System.Windows.Visibility.Visible;
                 FileSystemGrid.Visibility = System.Windows.Visibility.Visible;
                 SelectFormatGrid.Visibility = System.Windows.Visibility.Visible;
@@ -933,10 +935,9 @@ namespace recoverx.Pages
                 StoreJetTimerCount = 0;
                 if (isMultiDisk)
                 {
-                    // The disk number is taken from the last character of the physical drive path.
-                    // Only a single-digit index such as PHYSICALDRIVE3 gives 3; PHYSICALDRIVE12
-                    // would give 2.
-                    int driveNumber = Convert.ToInt16(Utils.GetPhysicalDrive(path.Substring(0, 1) + ":").Substring((Utils.GetPhysicalDrive(path.Substring(0, 1) + ":").Length) - 1));
+                    // The disk number is every digit after PHYSICALDRIVE in the physical drive path,
+                    // so PHYSICALDRIVE12 gives 12.
+                    int driveNumber = Convert.ToInt16(Utils.GetPhysicalDrive(path.Substring(0, 1) + ":").ToUpper().Replace(@"\\.\PHYSICALDRIVE", ""));
 
                     Process exe = new Process();
                     if (formatCardType == global_var.StoreJet && isOptimizedFormat)
@@ -968,9 +969,9 @@ namespace recoverx.Pages
                         }
                         exe.StandardInput.WriteLine("CREATE PARTITION PRIMARY");
                         exe.StandardInput.WriteLine("online volume");
-                        // The multi-letter diskpart path always formats NTFS with the fixed label
-                        // ExtDisk. It ignores the label and file system the user picked.
-                        exe.StandardInput.WriteLine("FORMAT FS=NTFS QUICK LABEL=ExtDisk");
+                        // A hard disk gets the file system and label the user picked. A card gets NTFS
+                        // here and its own file system from the card format after the wipe.
+                        exe.StandardInput.WriteLine("FORMAT FS=" + (formatCardType == global_var.StoreJet ? FormatFileSystem : "NTFS") + " QUICK LABEL=\"" + diskLabel + "\"");
                         exe.StandardInput.WriteLine("ASSIGN LETTER=" + path.Substring(0, 1));
                         exe.StandardInput.WriteLine("EXIT");
 
@@ -1005,8 +1006,8 @@ namespace recoverx.Pages
                 System.Threading.Thread.Sleep(1000);
                 IntPtr disk_h = CreateFile(device, EFileAccess.GenericRead | EFileAccess.GenericWrite, EFileShare.Read | EFileShare.Write, IntPtr.Zero, ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-                // A failed open is only detected when the handle equals zero.
-                if (disk_h == IntPtr.Zero)
+                // A failed open gives INVALID_HANDLE_VALUE (-1).
+                if (disk_h == IntPtr.Zero || disk_h == new IntPtr(-1))
                     return false;
 
 
@@ -1025,10 +1026,13 @@ namespace recoverx.Pages
                     out _,
                     IntPtr.Zero))
                 {
+                    Marshal.FreeHGlobal(diskp);
+                    CloseHandle(disk_h);
                     return false;
                 }
 
                 disk_geo = (DISK_GEOMETRY)Marshal.PtrToStructure(diskp, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(diskp);
 
                 uint szBuf = 0;
                 uint szStep = 0;
@@ -1233,14 +1237,15 @@ namespace recoverx.Pages
                         return true;
                     }
                     {
-                        Marshal.FreeHGlobal(diskp);
+                        // A failed format.com must stop the progress timer too, since it reports
+                        // through this worker.
+                        StoreJetFormatTimer.Stop();
                         return false;
                     }
 
                 }
                 else
                 {
-                    Marshal.FreeHGlobal(diskp);
                     return false;
                 }
             }
@@ -1260,8 +1265,8 @@ namespace recoverx.Pages
 
         }
         /// <summary>
-        /// Only a letter followed by a colon, such as "E:", is accepted. The result is true
-        /// whenever format.com ran, whatever its exit code.
+        /// Only a letter followed by a colon, such as "E:", is accepted. The result is true when
+        /// format.com exits with code 0.
         /// </summary>
         public bool FormatCMD(String driveLetter, String fileSystem = "FAT32")
         {
@@ -1276,11 +1281,11 @@ namespace recoverx.Pages
             // the FormatFileSystem field, not the fileSystem argument.
             if (DiskSizeinGB > 4000 && FormatFileSystem.Equals("exFAT"))
             {
-                exe.StartInfo.Arguments = driveLetter + " /Y /FS:" + fileSystem + " /A:1M " + " /V:" + FormatDiskLabel + " /Q";
+                exe.StartInfo.Arguments = driveLetter + " /Y /FS:" + fileSystem + " /A:1M " + " /V:\"" + FormatDiskLabel + "\" /Q";
             }
             else
             {
-                exe.StartInfo.Arguments = driveLetter + " /Y /FS:" + fileSystem + " /V:" + FormatDiskLabel + " /Q";
+                exe.StartInfo.Arguments = driveLetter + " /Y /FS:" + fileSystem + " /V:\"" + FormatDiskLabel + "\" /Q";
             }
 
             exe.StartInfo.UseShellExecute = false;
@@ -1288,7 +1293,7 @@ namespace recoverx.Pages
             exe.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             exe.Start();
             exe.WaitForExit();
-            return true;
+            return exe.ExitCode == 0;
         }
 
         private void ComboBoxFormatType_SelectionChanged(object sender, SelectionChangedEventArgs e)
