@@ -83,25 +83,28 @@ namespace recoverx
         {
             OSInformation oSInformation = new OSInformation();
             string[] oss = new string[] { "Windows 7", "Windows 8", "Windows 10", "Windows 11" };
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem");
-            ManagementObjectCollection collection = searcher.Get();
-            ManagementObject item = collection.OfType<ManagementObject>().FirstOrDefault();
-            // Matching is by substring of the WMI Caption; the first hit in array order wins. When
-            // nothing matches, the fallback below and the OSVersion setter both yield "Windows".
-            oSInformation.OSVersion = oss.FirstOrDefault((string os) => item["Caption"].ToString().Contains(os));
-            if (string.IsNullOrEmpty(oSInformation.OSVersion))
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem"))
+            using (ManagementObjectCollection collection = searcher.Get())
             {
-                oSInformation.OSVersion = "Windows";
+                ManagementObject item = collection.OfType<ManagementObject>().FirstOrDefault();
+                // Matching is by substring of the WMI Caption; the first hit in array order wins.
+                // When nothing matches, the fallback below and the OSVersion setter both yield
+                // "Windows".
+                oSInformation.OSVersion = oss.FirstOrDefault((string os) => item["Caption"].ToString().Contains(os));
+                if (string.IsNullOrEmpty(oSInformation.OSVersion))
+                {
+                    oSInformation.OSVersion = "Windows";
+                }
+                // The default "" is returned when the value name is absent, so val is usually
+                // non-null and the detail text can end in "version " with nothing after it.
+                object val = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ReleaseId", "");
+                if (item["OSArchitecture"] != null && val != null)
+                {
+                    // Example: "64-bit" and "2009" give "64-bit version 2009".
+                    oSInformation.DetailOSVersion = item["OSArchitecture"].ToString() + " version " + val.ToString();
+                }
+                return oSInformation;
             }
-            // The default "" is returned when the value name is absent, so val is usually non-null
-            // and the detail text can end in "version " with nothing after it.
-            object val = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ReleaseId", "");
-            if (item["OSArchitecture"] != null && val != null)
-            {
-                // Example: "64-bit" and "2009" give "64-bit version 2009".
-                oSInformation.DetailOSVersion = item["OSArchitecture"].ToString() + " version " + val.ToString();
-            }
-            return oSInformation;
         }
 
         /// <summary>

@@ -136,8 +136,10 @@ namespace recoverx
                     pointer_new_list_disk = TestDisk.hd_parse_dll(pointer_new_list_disk, skip_sector, verbose);
                     list_disk = (list_disk_t)Marshal.PtrToStructure(pointer_new_list_disk, typeof(list_disk_t));
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // A second failure leaves the disk list empty, so the user is told why.
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             }
 
@@ -463,6 +465,12 @@ namespace recoverx
                         global_var.SWUpgradeReminderIsShow = true;
 
                     }
+                    // The third part counts only when the server gives one, e.g. 1.10.1 over 1.10.0.
+                    else if ((int.Parse(outStr[1]) == int.Parse(sourceStr[1])) && outStr.Length > 2 && (int.Parse(outStr[2]) > int.Parse(sourceStr[2])))
+                    {
+                        result = true;
+                        global_var.SWUpgradeReminderIsShow = true;
+                    }
                     else
                     {
                         result = false;
@@ -490,12 +498,21 @@ namespace recoverx
                     string fileName = "Update.exe";
 
                     //downLoading File
-                    WebClient client = new WebClient();
-                    client.DownloadFile(url + fileName, path + "\\" + fileName);
+                    try
+                    {
+                        WebClient client = new WebClient();
+                        client.DownloadFile(url + fileName, path + "\\" + fileName);
 
-                    Process.Start(path + "\\update.exe");
-                    GC.Collect();
-                    Close();
+                        Process.Start(path + "\\update.exe");
+                        GC.Collect();
+                        Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed download leaves the program running as before the question.
+                        Console.WriteLine(ex.ToString());
+                        this.Topmost = false;
+                    }
                 }
             }
         }

@@ -112,7 +112,7 @@ namespace recoverx {
                 return;
 
             HttpWebRequest objRequest;
-            HttpWebResponse objResponse;
+            HttpWebResponse objResponse = null;
 
             try {
                 objRequest = (HttpWebRequest)WebRequest.Create("https://www.vendor-updates.example/files/software/ini.xml");
@@ -146,6 +146,10 @@ namespace recoverx {
             catch (Exception ex) {
                 Console.WriteLine(ex.Message.ToString());
                 return;
+            }
+            finally {
+                // Closing the response also closes its stream and frees the connection.
+                objResponse?.Close();
             }
         }
 

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Runtime.Serialization;
+using recoverx.Common;
 using Xunit;
 
 namespace recoverx.Tests
@@ -40,6 +42,20 @@ namespace recoverx.Tests
 
             Assert.True(option.all.SequenceEqual(new[] { option.picture, option.video, option.document, option.others, option.apple }));
             Assert.True(option.all.Sum(group => group.Length) <= 43);
+        }
+
+        /// <summary>
+        /// A start that fails before the engine runs, here with no type selected, tells its caller
+        /// so. The tracker is made without its constructor, which asks WMI and the registry; it
+        /// sends nothing while it counts as offline.
+        /// </summary>
+        [Fact]
+        public void RecoveryThatNeverStartsReportsFalse()
+        {
+            GlobalValues.GA4tracker = (GoogleTrackerGA4)FormatterServices.GetUninitializedObject(typeof(GoogleTrackerGA4));
+            TestDisk.mOption = new byte[43];
+
+            Assert.False(TestDisk.Recovery());
         }
     }
 }

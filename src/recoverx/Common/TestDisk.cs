@@ -27,9 +27,9 @@ namespace recoverx.Common
         /// <summary>
         /// Builds the file-type option string from mOption, reports the chosen categories to
         /// analytics, then starts native recovery on mDisk. Any exception is caught and reported as
-        /// a failed recovery rather than rethrown.
+        /// a failed recovery rather than rethrown, and the result is then false.
         /// </summary>
-        public static void Recovery()
+        public static bool Recovery()
         {
             try
             {
@@ -216,6 +216,7 @@ namespace recoverx.Common
                 // The condition string is "fileopt," then the type list, then the partition, then
                 // ",freespace,search", in that order.
                 startRevocer(mDisk, "fileopt," + mainData + "," + mPartition + ",freespace,search", mSavePath);
+                return true;
             }
             catch (Exception exception)
             {
@@ -230,6 +231,7 @@ namespace recoverx.Common
                         "Recoverexception:  " + exception.Message.ToString()
                     }
                 });
+                return false;
             }
         }
 

@@ -43,8 +43,10 @@ namespace recoverx.Pages
             // expected beside it.
             string prg_path = Assembly.GetExecutingAssembly().Location.Substring(0, Assembly.GetExecutingAssembly().Location.LastIndexOf("\\"));
             string strlicensepath = prg_path + @"\Licensed-RecoveRxWin.txt";
-            System.Diagnostics.Process txtproc = new System.Diagnostics.Process { StartInfo = { FileName = @"notepad.EXE", Arguments = strlicensepath } };
-            txtproc.Start();
+            using (System.Diagnostics.Process txtproc = new System.Diagnostics.Process { StartInfo = { FileName = @"notepad.EXE", Arguments = strlicensepath } })
+            {
+                txtproc.Start();
+            }
         }
     }
 }

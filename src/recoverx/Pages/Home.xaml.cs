@@ -78,17 +78,13 @@ namespace recoverx.Pages
         {
             if (global_var.aboutIsShow) return;
 
-            // Each click adds another handler to the same instances without removing any, so
-            // repeated visits stack handlers that all set the same content.
-            recoverResult.OnHomeClick += delegate (object senser, EventArgs evt)
-            {
-                Content = homeObject;
-            };
+            // The handler is removed before it is added, so repeated visits keep one handler on
+            // each page.
+            recoverResult.OnHomeClick -= ChildPage_OnHomeClick;
+            recoverResult.OnHomeClick += ChildPage_OnHomeClick;
 
-            recoveryPage.OnHomeClick += delegate (object senser, EventArgs evt)
-            {
-                Content = homeObject;
-            };
+            recoveryPage.OnHomeClick -= ChildPage_OnHomeClick;
+            recoveryPage.OnHomeClick += ChildPage_OnHomeClick;
 
             // Replacing Content swaps the whole home view for the child page until a handler
             // restores homeObject.
@@ -99,12 +95,15 @@ namespace recoverx.Pages
         {
             if (global_var.aboutIsShow) return;
 
-            format.OnHomeClick += delegate (object senser, EventArgs evt)
-            {
-                Content = homeObject;
-            };
+            format.OnHomeClick -= ChildPage_OnHomeClick;
+            format.OnHomeClick += ChildPage_OnHomeClick;
 
             Content = format;
+        }
+
+        private void ChildPage_OnHomeClick(object senser, EventArgs evt)
+        {
+            Content = homeObject;
         }
 
         /// <summary>

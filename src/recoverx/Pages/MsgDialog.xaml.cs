@@ -75,8 +75,7 @@ namespace recoverx.Pages
         }
 
         /// <summary>
-        /// Uses the close icon but keeps the green fill, so only the shape tells failure from
-        /// success.
+        /// Uses the close icon in the failure red that the format result dialog uses.
         /// </summary>
         public void failButton_Click()
         {
@@ -84,7 +83,7 @@ namespace recoverx.Pages
             MsgFrame.Visibility = Visibility.Visible;
             MsgIcon.Visibility = Visibility.Visible;
             MsgIcon.Data = Geometry.Parse(CloseIconData);
-            MsgIcon.Fill = Brushes.Green;
+            MsgIcon.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#960014"));
         }
 
         /// <summary>

@@ -50,7 +50,22 @@ namespace recoverx.Pages
 
             // Recovery runs on its own thread so the UI stays responsive; progress is read by
             // polling, not by callbacks from this thread.
-            Thread trd = new Thread(TestDisk.Recovery);
+            Thread trd = new Thread(() =>
+            {
+                // A run that never started ends as a stop with nothing found, instead of waiting
+                // for the engine.
+                if (!TestDisk.Recovery())
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        stopflag = true;
+                        timersTimer.Stop();
+                        fileFindType = "";
+                        CalculateFileCounts();
+                        GA4trackCountWorker.RunWorkerAsync();
+                    });
+                }
+            });
             trd.Start();
 
             timersTimer = new DispatcherTimer();
@@ -62,7 +77,8 @@ namespace recoverx.Pages
             global_var.isRecovering = true;
 
             // The worker repairs files and sends per-file statistics off the UI thread; it is
-            // started from only one place per run, either the stop path or the completion path.
+            // started from only one place per run: the stop path, the completion path or a failed
+            // start.
             GA4trackCountWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(GA4trackCountBW_DoWork);
             GA4trackCountWorker.WorkerReportsProgress = true;
             GA4trackCountWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(GA4trackCountBW_RunWorkerCompleted);
@@ -83,9 +99,9 @@ namespace recoverx.Pages
             RepairRecoveredOfficeFiles();
             try
             {
-                // Sends one event per recovered file of each category, but the loop bound is count
-                // - 1. A count of 3 sends 2 events, and a count of 0 or 1 sends none.
-                for (int i = 0; i < (GlobalValues.pic_count - 1); ++i)
+                // Sends one event per recovered file of each category. A count of 3 sends 3
+                // events, and a count of 0 sends none.
+                for (int i = 0; i < GlobalValues.pic_count; ++i)
                 {
                     GlobalValues.GA4tracker.trackEventAsync(EventName.result, ref GlobalValues.parameters, GlobalValues.user,
                         new Dictionary<string, string>()
@@ -93,7 +109,7 @@ namespace recoverx.Pages
                             {EventParameter.recoveryfiletypecount, RecoveryFiletypeCount.piccount }
                         });
                 }
-                for (int i = 0; i < (GlobalValues.video_count - 1); ++i)
+                for (int i = 0; i < GlobalValues.video_count; ++i)
                 {
                     GlobalValues.GA4tracker.trackEventAsync(EventName.result, ref GlobalValues.parameters, GlobalValues.user,
                         new Dictionary<string, string>()
@@ -101,7 +117,7 @@ namespace recoverx.Pages
                             {EventParameter.recoveryfiletypecount, RecoveryFiletypeCount.videocount }
                         });
                 }
-                for (int i = 0; i < (GlobalValues.doc_count - 1); ++i)
+                for (int i = 0; i < GlobalValues.doc_count; ++i)
                 {
                     GlobalValues.GA4tracker.trackEventAsync(EventName.result, ref GlobalValues.parameters, GlobalValues.user,
                         new Dictionary<string, string>()
@@ -109,7 +125,7 @@ namespace recoverx.Pages
                             {EventParameter.recoveryfiletypecount, RecoveryFiletypeCount.doccount }
                         });
                 }
-                for (int i = 0; i < (GlobalValues.other_count - 1); ++i)
+                for (int i = 0; i < GlobalValues.other_count; ++i)
                 {
                     GlobalValues.GA4tracker.trackEventAsync(EventName.result, ref GlobalValues.parameters, GlobalValues.user,
                         new Dictionary<string, string>()
@@ -117,7 +133,7 @@ namespace recoverx.Pages
                             {EventParameter.recoveryfiletypecount, RecoveryFiletypeCount.othercount }
                         });
                 }
-                for (int i = 0; i < (GlobalValues.apple_count - 1); ++i)
+                for (int i = 0; i < GlobalValues.apple_count; ++i)
                 {
                     GlobalValues.GA4tracker.trackEventAsync(EventName.result, ref GlobalValues.parameters, GlobalValues.user,
                         new Dictionary<string, string>()
@@ -180,6 +196,8 @@ namespace recoverx.Pages
                 // Order matters. The engine is stopped and the timer halted before counting, so a
                 // late tick cannot also see completion and start the worker a second time.
                 thisDialog.Close();
+                // A halted timer means the run already ended and started the worker itself.
+                if (!timersTimer.IsEnabled) return;
                 TestDisk.stopRecover();
                 stopflag = true;
                 timersTimer.Stop();

@@ -50,11 +50,13 @@ namespace recoverx.Pages
 
         private void BtnOpenDisk_Click(object sender, RoutedEventArgs e)
         {
-            Process MyCommand = new Process();
-            MyCommand.StartInfo.FileName = RecoverResult.strOpenForUser;
-            // The path is passed unquoted, so explorer receives it as a raw argument string.
-            MyCommand.StartInfo.Arguments = global_var.destination_path;
-            MyCommand.Start();
+            using (Process MyCommand = new Process())
+            {
+                MyCommand.StartInfo.FileName = RecoverResult.strOpenForUser;
+                // The path is quoted, so explorer takes a comma or space in it as part of the path.
+                MyCommand.StartInfo.Arguments = "\"" + global_var.destination_path + "\"";
+                MyCommand.Start();
+            }
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -119,6 +119,8 @@ namespace recoverx.Pages
 
                                        DisplayDiskList.Clear();
                                        DiskListView.Items.Clear();
+                                       // The rows are new, so no row counts as expanded.
+                                       expandItem = null;
                                        for (int i = 0; i < DiskList.Count; i++)
                                        {
                                            DiskListItem diskListItem = new DiskListItem();
@@ -238,14 +240,15 @@ namespace recoverx.Pages
 
             }
 
-            // Clicking the disk that is already expanded only collapses it. The expansion state
-            // and DeviceID are reset, and no partition scan runs.
-            if (expandItem == listItem)
+            // Clicking the disk that is already expanded only collapses it, and no partition scan
+            // runs. Either way the collapsed disk's expansion state and DeviceID are reset.
+            bool isCollapseOnly = expandItem == listItem;
+            expandItem = null;
+            expandIndex = -1;
+            partitionCount = 0;
+            DeviceID = string.Empty;
+            if (isCollapseOnly)
             {
-                
-                expandItem = null;
-                expandIndex = -1;
-                DeviceID = string.Empty;
                 return;
             }
             
@@ -291,7 +294,8 @@ namespace recoverx.Pages
                         if (PartitionList[i].fsname == "")
                         {
                             item.nameLabel.Content = "No Name";
-                            String FileName = GetVolumnName(DiskListView.SelectedIndex, i);
+                            // WMI numbers the disk as in PHYSICALDRIVEn and the partition from 0.
+                            String FileName = GetVolumnName(Convert.ToInt32(currentDisk.device.ToUpper().Replace(@"\\.\PHYSICALDRIVE", "")), PartitionList[i].part_index - 1);
                             if (FileName != "")
                                 item.nameLabel.Content = FileName;
                         } else
@@ -392,16 +396,18 @@ namespace recoverx.Pages
 
             BtnNext.IsEnabled = true;
 
-            ManagementClass win32cs = new ManagementClass("Win32_DiskDrive");
-            ManagementObjectCollection instances = win32cs.GetInstances();
-            foreach (ManagementObject disk in instances)
+            using (ManagementClass win32cs = new ManagementClass("Win32_DiskDrive"))
+            using (ManagementObjectCollection instances = win32cs.GetInstances())
             {
-                // The first WMI drive whose model contains the selected model string is taken as
-                // the model name.
-                if (disk["Model"].ToString().Contains(mModel))
+                foreach (ManagementObject disk in instances)
                 {
-                    GlobalValues.modelname = disk["Model"].ToString();
-                    break;
+                    // The first WMI drive whose model contains the selected model string is taken
+                    // as the model name.
+                    if (disk["Model"].ToString().Contains(mModel))
+                    {
+                        GlobalValues.modelname = disk["Model"].ToString();
+                        break;
+                    }
                 }
             }
         }
@@ -548,10 +554,10 @@ namespace recoverx.Pages
                                     partition.part_offset = 0;
                                     int ll = int.Parse(findString.ToString().Substring(findString.ToString().Length - 1, 1));
                                     partition.fsname = GetVolumnName(diskIndex, partitionIndex);
-                                    // A partition with no logical disk is always listed as
-                                    // partition 2 with info "NTFS". Its label and size come from
-                                    // separate WMI queries.
-                                    partition.part_index = 2;
+                                    // A partition with no logical disk takes its number from its
+                                    // WMI index, counted from 1, with info "NTFS". Its label and
+                                    // size come from separate WMI queries.
+                                    partition.part_index = partitionIndex + 1;
                                     partition.info = "NTFS";
                                     partition.part_size = getUnKnownDevice(diskIndex, partitionIndex);                                  
                                     PartitionList.Add(partition);
