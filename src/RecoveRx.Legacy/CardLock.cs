@@ -254,7 +254,8 @@ namespace RecoveRx
             IntPtr disk = ATA.ATAClass.CreateFile((String)physicalDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
                                         ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-            ATA.ATAClass.SCSICommand(disk, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
+            // A drive that cannot be opened or does not answer is no CF card either.
+            isCF = ATA.ATAClass.SCSICommand(disk, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
             ATA.ATAClass.CloseHandle(disk);
             foreach (Byte b in sense)
             {
@@ -270,7 +271,8 @@ namespace RecoveRx
         }
         /// <summary>
         /// Polls the status register in UM[7] every 2 seconds while bit 7 (busy) is set, with no
-        /// upper limit on the number of tries. It then fails if bit 0 (error) or bit 5 is set.
+        /// upper limit on the number of tries. It fails when the device stops answering, and then
+        /// if bit 0 (error) or bit 5 is set.
         /// </summary>
         public static bool Get_Ata_Status(IntPtr hDevice)
         {
@@ -289,7 +291,8 @@ namespace RecoveRx
 
             while (icount > 0)
             {
-                ATA.ATAClass.SCSICommand(hDevice, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
+                if (!ATA.ATAClass.SCSICommand(hDevice, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense))
+                    return false;
 
                 icount = (Byte)(UM[7] & 0x80);
                 if (icount > 0)
@@ -417,7 +420,10 @@ namespace RecoveRx
                 // before the disable command is sent.
                 Thread.Sleep(1000);
                 if (!Get_Ata_Status(disk1))
+                {
+                    ATA.ATAClass.CloseHandle(disk1);
                     return CARD_LockOffErr;
+                }
 
                 //Set PWD to disable device lock
                 Byte[] cdb1 = new Byte[16];
@@ -433,12 +439,14 @@ namespace RecoveRx
                 ATA.ATAClass.SCSICommand(disk1, 16, cdb1, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
                 if (Get_Ata_Status(disk1) == true)
                 {
+                    ATA.ATAClass.CloseHandle(disk1);
                     // The return value is the state read back from the card, not a fixed code.
                     int result = GetCFCardStatus(ref cardInfo);
                     return result;
                 }
                 else
                 {
+                    ATA.ATAClass.CloseHandle(disk1);
                     return CARD_LockOffErr;
                 }
 
@@ -472,6 +480,7 @@ namespace RecoveRx
                                          ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
                 ATA.ATAClass.SCSICommand(disk1, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
+                ATA.ATAClass.CloseHandle(disk1);
                 // GetSDCardStatus reads slot 1 only, whichever slot pDrive came from.
                 int result = GetSDCardStatus(ref cardInfo);
                 return result;

@@ -178,7 +178,7 @@ namespace RecoveRx
                             CalculateRecoveryResult[1]++;
                         }
                         else if (filetype.Contains("cwk") || filetype.Contains("doc") || filetype.Contains("docx") || filetype.Contains("pdf") ||
-                                    filetype.Contains("psb") || filetype.Contains("psd") || filetype.Contains("tx?"))
+                                    filetype.Contains("psb") || filetype.Contains("psd") || filetype.Contains("txt"))
                         {
                             CalculateRecoveryResult[2]++;
                         }
@@ -256,7 +256,8 @@ namespace RecoveRx
             string filePath = @"\\.\" + path.Substring(0, 1) + ":";
             IntPtr driveHwnd = DiskBench.CreateFile(filePath, DiskBench.EFileAccess.GenericRead | DiskBench.EFileAccess.GenericWrite, DiskBench.EFileShare.Read | DiskBench.EFileShare.Write, IntPtr.Zero, DiskBench.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-            if (driveHwnd == IntPtr.Zero)
+            // A failed open gives INVALID_HANDLE_VALUE (-1).
+            if (driveHwnd == IntPtr.Zero || driveHwnd == new IntPtr(-1))
             {               
                 return false;
             }
@@ -270,9 +271,12 @@ namespace RecoveRx
 
             if (!GeomOk)
             {              
+                Marshal.FreeHGlobal(pdgHwnd);
+                DiskBench.CloseHandle(driveHwnd);
                 return false;
             }
             pdg = (DiskBench.DISK_GEOMETRY)Marshal.PtrToStructure(pdgHwnd, typeof(DiskBench.DISK_GEOMETRY));
+            Marshal.FreeHGlobal(pdgHwnd);
             uint pagesize = 0;
             uint totalsize = 0;
             
@@ -348,20 +352,21 @@ namespace RecoveRx
                             li.HighPart++;
                         }
 
-                        DiskBench.SetFilePointerEx(driveHwnd, i * totalsize, IntPtr.Zero, 0);
+                        // The offset is taken as a long, so steps past 4 GiB do not wrap.
+                        DiskBench.SetFilePointerEx(driveHwnd, (long)i * totalsize, IntPtr.Zero, 0);
                         DiskBench.WriteFile(driveHwnd, buf1, pagesize, out bytesWritten, IntPtr.Zero);
 
                     }
                     else
                     {
-                        DiskBench.SetFilePointerEx(driveHwnd, i * totalsize, IntPtr.Zero, 0);
+                        DiskBench.SetFilePointerEx(driveHwnd, (long)i * totalsize, IntPtr.Zero, 0);
                         // Despite its name, bytesToWrite is a count of 512-byte sectors left after
                         // the last whole step, and each one is written separately.
                         bytesToWrite = (uint)(diskSize % totalsize / pdg.BytesPerSector);
 
                         for (uint j = 0; j < bytesToWrite; j++)
                         {
-                            DiskBench.SetFilePointerEx(driveHwnd, i * totalsize + j * zeroer, IntPtr.Zero, 0);
+                            DiskBench.SetFilePointerEx(driveHwnd, (long)i * totalsize + j * zeroer, IntPtr.Zero, 0);
                             DiskBench.WriteFile(driveHwnd, buf1, zeroer, out bytesWritten, IntPtr.Zero);
                         }
                     }
@@ -467,7 +472,6 @@ namespace RecoveRx
                 }
             }
 
-            Marshal.FreeHGlobal(pdgHwnd);
             return false;
         }
 
@@ -645,10 +649,10 @@ namespace RecoveRx
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // Any WMI failure shows the last Win32 error code and falls back to returning "".
-                MessageBox.Show(Marshal.GetLastWin32Error().ToString());
+                // Any WMI failure shows its message and falls back to returning "".
+                MessageBox.Show(ex.Message);
             }
             return "";
         }
@@ -731,8 +735,8 @@ namespace RecoveRx
 
         /// <summary>
         /// autodetect_arch takes the disk by ref. The updated struct is written back into DiskList
-        /// at the selected index, so DiskListView.SelectedIndex must refer to this disk. The first
-        /// node of the returned list is read without a null check.
+        /// at the selected index, so DiskListView.SelectedIndex must refer to this disk. A disk
+        /// without a partition list leaves PartitionList empty.
         /// </summary>
         private void ScanPartition(TestDisk.disk_t disk)
         {
@@ -740,6 +744,8 @@ namespace RecoveRx
             IntPtr list_part = TestDisk.autodetect_arch(ref disk);
 
             this.DiskList[DiskListView.SelectedIndex] = disk;
+            if (list_part == IntPtr.Zero)
+                return;
 
             TestDisk.list_part_t listPartTemp = new TestDisk.list_part_t();
                         

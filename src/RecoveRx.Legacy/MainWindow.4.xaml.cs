@@ -216,12 +216,15 @@ namespace RecoveRx
                 }
             }
 
-            // Clicking the disk that was already expanded only collapses it. Resetting expandItem
-            // and expandIndex here makes the next click expand again.
-            if (expandItem == item)
+            // Clicking the disk that was already expanded only collapses it. Either way the
+            // collapsed disk no longer counts as expanded, so the next click expands again and a
+            // disk without partitions leaves nothing to collapse.
+            bool isCollapseOnly = expandItem == item;
+            expandItem = null;
+            expandIndex = -1;
+            partitionCount = 0;
+            if (isCollapseOnly)
             {
-                expandItem = null;
-                expandIndex = -1;
                 return;
             }
 

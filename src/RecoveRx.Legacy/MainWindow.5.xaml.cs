@@ -239,8 +239,16 @@ namespace RecoveRx
         }
 
 
+        /// <summary>
+        /// True while the label warning is open. Ticks go on inside its modal loop and leave the
+        /// label alone until it is dismissed.
+        /// </summary>
+        private bool isLabelWarningShown;
+
         private void CheckDiskLabelTimer_Tick(object sender, EventArgs e)
         {
+            if (isLabelWarningShown)
+                return;
             Language language = new Language();
             char[] array = this.volumnLabelTextBox.Text.ToCharArray();
             // An empty label has nothing to check.
@@ -254,7 +262,9 @@ namespace RecoveRx
                     {
                         // The warning is modal, so the character is removed only after the user
                         // dismisses it.
+                        isLabelWarningShown = true;
                         MessageBox.Show(language.For_labelErr, language.Main_warning, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        isLabelWarningShown = false;
                         base.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, (DispatcherOperationCallback)(paramel =>
                         {
                             // Invoke runs synchronously, so i still holds the offending index when

@@ -38,6 +38,11 @@ namespace RecoveRx
                 // last edit.
                 volumnLabelTextBox.Undo();
             }
+            else
+            {
+                // Each accepted key closes its undo unit, so Undo takes back only the next key.
+                volumnLabelTextBox.LockCurrentUndoUnit();
+            }
         }
 
         /// <summary>

@@ -112,9 +112,9 @@ namespace recoverx.Pages
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                MessageBox.Show(Marshal.GetLastWin32Error().ToString());
+                MessageBox.Show(ex.Message);
             }
             return "";
         }
@@ -1374,6 +1374,8 @@ namespace recoverx.Pages
                 volumnLabelTextBox.Undo();
                 return;
             }
+            // Each accepted key closes its undo unit, so Undo takes back only the next key.
+            volumnLabelTextBox.LockCurrentUndoUnit();
         }
 
         private void PasteExecuted(object sender, ExecutedRoutedEventArgs e)
