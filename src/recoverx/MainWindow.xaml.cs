@@ -258,7 +258,7 @@ namespace recoverx
             {
 
                 Recoverpage.getInstance().updateLayout();
-                Format.getInstatnce().updateLayout();
+                Format.getInstance().updateLayout();
             }
 
             base.Dispatcher.Invoke(new System.Action(() =>

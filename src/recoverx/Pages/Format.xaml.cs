@@ -54,7 +54,7 @@ namespace recoverx.Pages
         private ManagementObjectCollection allDiskDrives;
 
         public static Format FormatObj;
-        public static Format getInstatnce()
+        public static Format getInstance()
         {
             if (FormatObj == null)
                 FormatObj = new Format();
@@ -70,40 +70,35 @@ namespace recoverx.Pages
         {
             try
             {
-                //diskDrives
-                ManagementObjectSearcher diskDrives = new ManagementObjectSearcher(@"root\CIMV2", @"SELECT * FROM Win32_DiskDriveToDiskPartition");
+                ManagementObjectSearcher diskToPartition = new ManagementObjectSearcher(@"root\CIMV2", @"SELECT * FROM Win32_DiskDriveToDiskPartition");
 
-                //Link
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", @"SELECT * FROM Win32_LogicalDiskToPartition");
+                ManagementObjectSearcher logicalDiskToPartition = new ManagementObjectSearcher(@"root\CIMV2", @"SELECT * FROM Win32_LogicalDiskToPartition");
 
-                //complete
-                ManagementObjectCollection diskDrivesNameList = diskDrives.Get();
-                ManagementObjectCollection MyCollection = searcher.Get();
+                ManagementObjectCollection diskPartitionLinks = diskToPartition.Get();
+                ManagementObjectCollection logicalDiskLinks = logicalDiskToPartition.Get();
 
-                foreach (ManagementObject item in diskDrivesNameList)
+                foreach (ManagementObject item in diskPartitionLinks)
                 {
-                    //AntecedentString
-                    string temp = item["Antecedent"].ToString();
-                    //DependentString
-                    string temp2 = item["Dependent"] == null ? "null" : item["Dependent"].ToString();
-                    var tmpIndex = temp.IndexOf("PHYSICALDRIVE");
+                    string disk = item["Antecedent"].ToString();
+                    string partition = item["Dependent"] == null ? "null" : item["Dependent"].ToString();
+                    var driveIndex = disk.IndexOf("PHYSICALDRIVE");
                     // DeviceID.Substring(4) strips the \\.\ prefix so it compares with
                     // PHYSICALDRIVEn inside the Antecedent path, minus that path's closing quote.
-                    if (DeviceID.Substring(4) == temp.Substring(tmpIndex, temp.Length - tmpIndex - 1))
+                    if (DeviceID.Substring(4) == disk.Substring(driveIndex, disk.Length - driveIndex - 1))
                     {
                         //Search
-                        foreach (ManagementObject queryObj in MyCollection)
+                        foreach (ManagementObject queryObj in logicalDiskLinks)
                         {
-                            var temp4 = queryObj["Antecedent"] == null ? "No Detect" : queryObj["Antecedent"].ToString();
+                            var linkedPartition = queryObj["Antecedent"] == null ? "No Detect" : queryObj["Antecedent"].ToString();
                             //Find Out & Return
-                            if (temp2 == temp4)
+                            if (partition == linkedPartition)
                             {
-                                var tmpIndex2 = queryObj["Dependent"].ToString().IndexOf("DeviceID=");
-                                if (tmpIndex2 > 0)
+                                var deviceIdIndex = queryObj["Dependent"].ToString().IndexOf("DeviceID=");
+                                if (deviceIdIndex > 0)
                                 {
                                     // This cuts out the letter between DeviceID=" and the closing
                                     // quote.
-                                    return queryObj["Dependent"].ToString().Substring(tmpIndex2 + 10, queryObj["Dependent"].ToString().Length - tmpIndex2 - 11);
+                                    return queryObj["Dependent"].ToString().Substring(deviceIdIndex + 10, queryObj["Dependent"].ToString().Length - deviceIdIndex - 11);
                                 }
                                 else
                                     return "";
@@ -204,13 +199,13 @@ namespace recoverx.Pages
             {
                 var com = new ComboBoxItem();
                 com.Content = USBVolumeList[i].logicalPath.Substring(0, 1);
-                var phycalPath = Utils.GetPhysicalDrive(com.Content.ToString() + ":");
+                var physicalPath = Utils.GetPhysicalDrive(com.Content.ToString() + ":");
                 var driveList = System.IO.DriveInfo.GetDrives();
                 foreach (var d in driveList)
                 {
                     var name = Utils.GetPhysicalDrive(d.Name.Replace("\\", ""));
 
-                    if (name != null && name != "" && (name == phycalPath) && d.Name.Substring(0, 1) != com.Content.ToString())
+                    if (name != null && name != "" && (name == physicalPath) && d.Name.Substring(0, 1) != com.Content.ToString())
                     {
                         com.Content = com.Content?.ToString() + "," + d.Name.Substring(0, 1);
                     }
@@ -230,7 +225,7 @@ namespace recoverx.Pages
         /// </summary>
         private void GetUSBStorage()
         {
-            DriveInfo[] ymlDrives = System.IO.DriveInfo.GetDrives();
+            DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
 
             USBVolumeList.Clear();
             USBVolumeCheckList.Clear();
@@ -266,7 +261,7 @@ namespace recoverx.Pages
                 }
 
             }
-            foreach (DriveInfo d in ymlDrives)
+            foreach (DriveInfo d in drives)
             {
                 //Filter the system partition and JetFlash
                 if (!jetName.Contains(d.Name) && !esdName.Contains(d.Name))
@@ -463,7 +458,6 @@ namespace recoverx.Pages
                     if (isFind)
                     {
                         item.ItemImageHDD.Visibility = Visibility.Visible;
-                        isFind = true;
                         DiskItem.Items.Add(item);
                         FileSystemGrid.Visibility = Visibility.Visible;
                         BtnFormat.IsEnabled = true;
@@ -502,7 +496,7 @@ namespace recoverx.Pages
         {
             // A single item means a hard disk, which has no type to pick. Clicks are ignored while
             // formatting.
-            if (DiskItem.Items.Count == 1 || recoverx.Common.global_var.isFormating) return;
+            if (DiskItem.Items.Count == 1 || global_var.isFormating) return;
             int idx = DiskItem.SelectedIndex;
             if (idx == 0) nowType = Type.SD;
             else if (idx == 1) nowType = Type.CF;
@@ -516,92 +510,92 @@ namespace recoverx.Pages
                 var blackColor = (Color)ColorConverter.ConvertFromString("#000000");
                 if (nowType == Type.SD)
                 {
-                    var nowDrag = DiskItem.Items[0] as DiskListItem;
-                    nowDrag.disk.Background = new SolidColorBrush(blueColor);
-                    nowDrag.nameLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag.TypeLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag.diskSizeLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag.formatLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag.ItemImageSDWhite.Visibility = System.Windows.Visibility.Visible;
-                    nowDrag.ItemImageSD.Visibility = System.Windows.Visibility.Hidden;
+                    var sdItem = DiskItem.Items[0] as DiskListItem;
+                    sdItem.disk.Background = new SolidColorBrush(blueColor);
+                    sdItem.nameLabel.Foreground = new SolidColorBrush(whiteColor);
+                    sdItem.TypeLabel.Foreground = new SolidColorBrush(whiteColor);
+                    sdItem.diskSizeLabel.Foreground = new SolidColorBrush(whiteColor);
+                    sdItem.formatLabel.Foreground = new SolidColorBrush(whiteColor);
+                    sdItem.ItemImageSDWhite.Visibility = System.Windows.Visibility.Visible;
+                    sdItem.ItemImageSD.Visibility = System.Windows.Visibility.Hidden;
 
-                    var nowDrag2 = DiskItem.Items[1] as DiskListItem;
-                    nowDrag2.disk.Background = new SolidColorBrush(whiteColor);
-                    nowDrag2.nameLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.TypeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.formatLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.ItemImageCF.Visibility = System.Windows.Visibility.Visible;
-                    nowDrag2.ItemImageCFWhite.Visibility = System.Windows.Visibility.Hidden;
+                    var cfItem = DiskItem.Items[1] as DiskListItem;
+                    cfItem.disk.Background = new SolidColorBrush(whiteColor);
+                    cfItem.nameLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.TypeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.formatLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.ItemImageCF.Visibility = System.Windows.Visibility.Visible;
+                    cfItem.ItemImageCFWhite.Visibility = System.Windows.Visibility.Hidden;
 
-                    var nowDrag3 = DiskItem.Items[2] as DiskListItem;
-                    nowDrag3.disk.Background = new SolidColorBrush(whiteColor);
-                    nowDrag3.nameLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.TypeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.formatLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.ItemImageCFE.Visibility = System.Windows.Visibility.Visible;
-                    nowDrag3.ItemImageCFEWhite.Visibility = System.Windows.Visibility.Hidden;
+                    var cfeItem = DiskItem.Items[2] as DiskListItem;
+                    cfeItem.disk.Background = new SolidColorBrush(whiteColor);
+                    cfeItem.nameLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.TypeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.formatLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.ItemImageCFE.Visibility = System.Windows.Visibility.Visible;
+                    cfeItem.ItemImageCFEWhite.Visibility = System.Windows.Visibility.Hidden;
 
                 }
                 else if (nowType == Type.CF)
                 {
-                    var nowDrag = DiskItem.Items[0] as DiskListItem;
-                    nowDrag.disk.Background = new SolidColorBrush(whiteColor);
-                    nowDrag.nameLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.TypeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.formatLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.ItemImageSDWhite.Visibility = System.Windows.Visibility.Hidden;
-                    nowDrag.ItemImageSD.Visibility = System.Windows.Visibility.Visible;
+                    var sdItem = DiskItem.Items[0] as DiskListItem;
+                    sdItem.disk.Background = new SolidColorBrush(whiteColor);
+                    sdItem.nameLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.TypeLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.formatLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.ItemImageSDWhite.Visibility = System.Windows.Visibility.Hidden;
+                    sdItem.ItemImageSD.Visibility = System.Windows.Visibility.Visible;
 
-                    var nowDrag2 = DiskItem.Items[1] as DiskListItem;
-                    nowDrag2.disk.Background = new SolidColorBrush(blueColor);
-                    nowDrag2.nameLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag2.TypeLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag2.diskSizeLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag2.formatLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag2.ItemImageCF.Visibility = System.Windows.Visibility.Hidden;
-                    nowDrag2.ItemImageCFWhite.Visibility = System.Windows.Visibility.Visible;
+                    var cfItem = DiskItem.Items[1] as DiskListItem;
+                    cfItem.disk.Background = new SolidColorBrush(blueColor);
+                    cfItem.nameLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfItem.TypeLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfItem.diskSizeLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfItem.formatLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfItem.ItemImageCF.Visibility = System.Windows.Visibility.Hidden;
+                    cfItem.ItemImageCFWhite.Visibility = System.Windows.Visibility.Visible;
 
-                    var nowDrag3 = DiskItem.Items[2] as DiskListItem;
-                    nowDrag3.disk.Background = new SolidColorBrush(whiteColor);
-                    nowDrag3.nameLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.TypeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.formatLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag3.ItemImageCFE.Visibility = System.Windows.Visibility.Visible;
-                    nowDrag3.ItemImageCFEWhite.Visibility = System.Windows.Visibility.Hidden;
+                    var cfeItem = DiskItem.Items[2] as DiskListItem;
+                    cfeItem.disk.Background = new SolidColorBrush(whiteColor);
+                    cfeItem.nameLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.TypeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.formatLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfeItem.ItemImageCFE.Visibility = System.Windows.Visibility.Visible;
+                    cfeItem.ItemImageCFEWhite.Visibility = System.Windows.Visibility.Hidden;
 
                 }
                 else if (nowType == Type.CFE)
                 {
-                    var nowDrag = DiskItem.Items[0] as DiskListItem;
-                    nowDrag.disk.Background = new SolidColorBrush(whiteColor);
-                    nowDrag.nameLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.TypeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.formatLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag.ItemImageSDWhite.Visibility = System.Windows.Visibility.Hidden;
-                    nowDrag.ItemImageSD.Visibility = System.Windows.Visibility.Visible;
+                    var sdItem = DiskItem.Items[0] as DiskListItem;
+                    sdItem.disk.Background = new SolidColorBrush(whiteColor);
+                    sdItem.nameLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.TypeLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.formatLabel.Foreground = new SolidColorBrush(blackColor);
+                    sdItem.ItemImageSDWhite.Visibility = System.Windows.Visibility.Hidden;
+                    sdItem.ItemImageSD.Visibility = System.Windows.Visibility.Visible;
 
-                    var nowDrag2 = DiskItem.Items[1] as DiskListItem;
-                    nowDrag2.disk.Background = new SolidColorBrush(whiteColor);
-                    nowDrag2.nameLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.TypeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.formatLabel.Foreground = new SolidColorBrush(blackColor);
-                    nowDrag2.ItemImageCF.Visibility = System.Windows.Visibility.Visible;
-                    nowDrag2.ItemImageCFWhite.Visibility = System.Windows.Visibility.Hidden;
+                    var cfItem = DiskItem.Items[1] as DiskListItem;
+                    cfItem.disk.Background = new SolidColorBrush(whiteColor);
+                    cfItem.nameLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.TypeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.diskSizeLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.formatLabel.Foreground = new SolidColorBrush(blackColor);
+                    cfItem.ItemImageCF.Visibility = System.Windows.Visibility.Visible;
+                    cfItem.ItemImageCFWhite.Visibility = System.Windows.Visibility.Hidden;
 
-                    var nowDrag3 = DiskItem.Items[2] as DiskListItem;
-                    nowDrag3.disk.Background = new SolidColorBrush(blueColor);
-                    nowDrag3.nameLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag3.TypeLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag3.diskSizeLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag3.formatLabel.Foreground = new SolidColorBrush(whiteColor);
-                    nowDrag3.ItemImageCFE.Visibility = System.Windows.Visibility.Hidden;
-                    nowDrag3.ItemImageCFEWhite.Visibility = System.Windows.Visibility.Visible;
+                    var cfeItem = DiskItem.Items[2] as DiskListItem;
+                    cfeItem.disk.Background = new SolidColorBrush(blueColor);
+                    cfeItem.nameLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfeItem.TypeLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfeItem.diskSizeLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfeItem.formatLabel.Foreground = new SolidColorBrush(whiteColor);
+                    cfeItem.ItemImageCFE.Visibility = System.Windows.Visibility.Hidden;
+                    cfeItem.ItemImageCFEWhite.Visibility = System.Windows.Visibility.Visible;
 
                 }
                 BtnFormat.IsEnabled = true;
@@ -650,7 +644,7 @@ namespace recoverx.Pages
                     user: GlobalValues.user,
                     customizeParameters: new Dictionary<string, string>()
                     {
-                        {EventParameter.modelname.ToString(), GlobalValues.modelname}
+                        {EventParameter.modelname, GlobalValues.modelname}
                     }
                     );
                 }
@@ -683,7 +677,7 @@ namespace recoverx.Pages
                         user: GlobalValues.user,
                         customizeParameters: new Dictionary<string, string>()
                         {
-                        {EventParameter.formattype.ToString(), FormatType.full}
+                        {EventParameter.formattype, FormatType.full}
                         }
                         );
                     }
@@ -710,7 +704,7 @@ namespace recoverx.Pages
                         user: GlobalValues.user,
                         customizeParameters: new Dictionary<string, string>()
                         {
-                        {EventParameter.formattype.ToString(), FormatType.quick}
+                        {EventParameter.formattype, FormatType.quick}
                         }
                         );
                     }
@@ -739,7 +733,7 @@ namespace recoverx.Pages
                         user: GlobalValues.user,
                         customizeParameters: new Dictionary<string, string>()
                         {
-                            {EventParameter.formattype.ToString(), FormatType.sd + " + " + mFormatMode}
+                            {EventParameter.formattype, FormatType.sd + " + " + mFormatMode}
                         }
                         );
                     }
@@ -761,7 +755,7 @@ namespace recoverx.Pages
                         user: GlobalValues.user,
                         customizeParameters: new Dictionary<string, string>()
                         {
-                            {EventParameter.formattype.ToString(), FormatType.cf + " + " + mFormatMode}
+                            {EventParameter.formattype, FormatType.cf + " + " + mFormatMode}
                         }
                         );
                     }
@@ -785,7 +779,7 @@ namespace recoverx.Pages
                         user: GlobalValues.user,
                         customizeParameters: new Dictionary<string, string>()
                         {
-                            {EventParameter.formattype.ToString(), FormatType.cfexpress + " + " + mFormatMode}
+                            {EventParameter.formattype, FormatType.cfexpress + " + " + mFormatMode}
                         }
                         );
                     }
@@ -838,8 +832,7 @@ namespace recoverx.Pages
         }
         private void FormatWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            string[] arr = new string[2] ;
-            arr = (string[])e.Argument;
+            string[] arr = (string[])e.Argument;
             e.Result = FormatMain(arr[0], arr[1]);
         }
 
@@ -865,7 +858,7 @@ namespace recoverx.Pages
                     user: GlobalValues.user,
                     customizeParameters: new Dictionary<string, string>()
                     {
-                        {EventParameter.formatresult.ToString(), FormatResult.success}
+                        {EventParameter.formatresult, FormatResult.success}
                     }
                     );
                 }
@@ -887,7 +880,7 @@ namespace recoverx.Pages
                     user: GlobalValues.user,
                     customizeParameters: new Dictionary<string, string>()
                     {
-                        {EventParameter.formatresult.ToString(), FormatResult.fail}
+                        {EventParameter.formatresult, FormatResult.fail}
                     }
                     );
                 }
@@ -1091,9 +1084,9 @@ namespace recoverx.Pages
                     return false;
                 }
                 byte[] buffer = new byte[szBuf];
-                uint sz = (512);
-                uint sw = 0;
-                uint sb = 0;
+                uint sectorSize = 512;
+                uint bytesWritten = 0;
+                uint remainderSectors = 0;
                 int bytesReturned = 0;
                 uint Count = 0;
 
@@ -1102,7 +1095,7 @@ namespace recoverx.Pages
                     // An optimized wipe only touches the start of the first 128 steps of 512 MiB
                     // each, writing 8 KiB at each offset. This covers roughly the first 64 GiB of
                     // the disk.
-                    Count = (uint)128;
+                    Count = 128;
                 }
                 else
                 {
@@ -1141,21 +1134,21 @@ namespace recoverx.Pages
                     {
                         if (j < Count)
                         {
-                            SetFilePointerEx(disk_h, (long)j * szStep, IntPtr.Zero, 0);
-                            WriteFile(disk_h, buffer, szBuf, out sw, IntPtr.Zero);
+                            SetFilePointerEx(disk_h, j * szStep, IntPtr.Zero, 0);
+                            WriteFile(disk_h, buffer, szBuf, out bytesWritten, IntPtr.Zero);
                         }
                         else
                         {
-                            SetFilePointerEx(disk_h, (long)j * szStep, IntPtr.Zero, 0);
+                            SetFilePointerEx(disk_h, j * szStep, IntPtr.Zero, 0);
                             // Remainder sectors past the last full step. For example, szDisk %
                             // szStep = 1 MiB at 512-byte sectors gives 2048 single-sector writes.
                             // With an optimized wipe, szDisk / szStep is not 128, so this offset
                             // does not line up with the disk end.
-                            sb = (uint)((szDisk % szStep) / disk_geo.BytesPerSector);
-                            for (uint k = 0; k < sb; k++)
+                            remainderSectors = (uint)((szDisk % szStep) / disk_geo.BytesPerSector);
+                            for (uint k = 0; k < remainderSectors; k++)
                             {
-                                SetFilePointerEx(disk_h, (long)(j * szStep) + (long)(k * sz), IntPtr.Zero, 0);
-                                WriteFile(disk_h, buffer, sz, out sw, IntPtr.Zero);
+                                SetFilePointerEx(disk_h, j * szStep + k * sectorSize, IntPtr.Zero, 0);
+                                WriteFile(disk_h, buffer, sectorSize, out bytesWritten, IntPtr.Zero);
                             }
                         }
 
@@ -1257,7 +1250,7 @@ namespace recoverx.Pages
                     user: GlobalValues.user,
                     customizeParameters: new Dictionary<string, string>()
                     {
-                        {EventParameter.exceptionreason, "Formatexception:  " + err.Message.ToString()}
+                        {EventParameter.exceptionreason, "Formatexception:  " + err.Message}
                     }
                     );
                 return false;
@@ -1380,8 +1373,7 @@ namespace recoverx.Pages
 
         private void PasteExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            string loadText = "";
-            loadText = (string)Clipboard.GetText();
+            string loadText = Clipboard.GetText();
             // The 11 limit is measured in bytes of the system ANSI code page, so double-byte
             // characters count twice. MaxLength alone counts characters.
             int loadTextByteCount = System.Text.Encoding.Default.GetBytes(loadText.ToCharArray()).Length;
