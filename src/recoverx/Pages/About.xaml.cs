@@ -23,8 +23,8 @@ namespace recoverx.Pages
 
         private void getAppVersion()
         {
-            Version _ver = Assembly.GetExecutingAssembly().GetName().Version;
-            appVersion = _ver.ToString();
+            Version version = Assembly.GetExecutingAssembly().GetName().Version;
+            appVersion = version.ToString();
 
             //get version
             curToolVer = appVersion.Substring(0, appVersion.LastIndexOf('.'));

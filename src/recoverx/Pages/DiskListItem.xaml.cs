@@ -25,8 +25,7 @@ namespace recoverx.Pages
                 // No hover highlight while the canvus or the HDD image is shown.
                 if (this.canvus.Visibility != System.Windows.Visibility.Visible && ItemImageHDD.Visibility != System.Windows.Visibility.Visible)
                 {
-                    System.Windows.Media.Color colorvalue;
-                    colorvalue = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#007aff");
+                    Color colorvalue = (Color)ColorConverter.ConvertFromString("#007aff");
                     itemborder.BorderBrush = new SolidColorBrush(colorvalue);
                 }
             }
@@ -38,8 +37,7 @@ namespace recoverx.Pages
             {
                 // Resets to the XAML default border colour, even if MouseEnter never highlighted
                 // it.
-                System.Windows.Media.Color colorvalue;
-                colorvalue = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#c3c3c3");
+                Color colorvalue = (Color)ColorConverter.ConvertFromString("#c3c3c3");
                 itemborder.BorderBrush = new SolidColorBrush(colorvalue);
             }
         }

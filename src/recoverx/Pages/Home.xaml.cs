@@ -101,7 +101,7 @@ namespace recoverx.Pages
             Content = format;
         }
 
-        private void ChildPage_OnHomeClick(object senser, EventArgs evt)
+        private void ChildPage_OnHomeClick(object sender, EventArgs evt)
         {
             Content = homeObject;
         }
@@ -112,8 +112,7 @@ namespace recoverx.Pages
         /// </summary>
         private void RecoverGrid_MouseEnter(object sender, MouseEventArgs e)
         {
-            Color myRgbColor = new Color();
-            myRgbColor = (Color)ColorConverter.ConvertFromString("#007aff");
+            Color myRgbColor = (Color)ColorConverter.ConvertFromString("#007aff");
             recoverLabel.Foreground = new SolidColorBrush(myRgbColor);
         }
 
@@ -123,22 +122,19 @@ namespace recoverx.Pages
         /// </summary>
         private void RecoverGrid_MouseLeave(object sender, MouseEventArgs e)
         {
-            Color myRgbColor = new Color();
-            myRgbColor = (Color)ColorConverter.ConvertFromString("#4d4d4d");
+            Color myRgbColor = (Color)ColorConverter.ConvertFromString("#4d4d4d");
             recoverLabel.Foreground = new SolidColorBrush(myRgbColor);
         }
 
         private void FormatGrid_MouseEnter(object sender, MouseEventArgs e)
         {
-            Color myRgbColor = new Color();
-            myRgbColor = (Color)ColorConverter.ConvertFromString("#007aff");
+            Color myRgbColor = (Color)ColorConverter.ConvertFromString("#007aff");
             formatLabel.Foreground = new SolidColorBrush(myRgbColor);
         }
 
         private void FormatGrid_MouseLeave(object sender, MouseEventArgs e)
         {
-            Color myRgbColor = new Color();
-            myRgbColor = (Color)ColorConverter.ConvertFromString("#4d4d4d");
+            Color myRgbColor = (Color)ColorConverter.ConvertFromString("#4d4d4d");
             formatLabel.Foreground = new SolidColorBrush(myRgbColor);
         }
     }

@@ -26,12 +26,12 @@ namespace recoverx.Pages
 
             InitializeComponent();
 
-            // Default to waring.
+            // Default to warning.
             StatusFrame.Visibility = Visibility.Hidden;
             MsgFrame.Visibility = Visibility.Visible;
             MsgIcon.Visibility = Visibility.Hidden;
 
-            waringButton_Click();
+            warningButton_Click();
             this.Loaded += OnLoaded;
         }
 
@@ -111,7 +111,7 @@ namespace recoverx.Pages
         /// Only this state sets an explicit icon size of 150 by 120, and later states keep that
         /// size because none of them reset it.
         /// </summary>
-        public void waringButton_Click()
+        public void warningButton_Click()
         {
             StatusFrame.Visibility = Visibility.Hidden;
             MsgFrame.Visibility = Visibility.Visible;
@@ -120,8 +120,7 @@ namespace recoverx.Pages
             MsgIcon.Data = Geometry.Parse("M95.49,113.45h-71a6.9,6.9,0,0,1-6.06-3.56,7.17,7.17,0,0,1,0-7.13L53.94,40.11a6.93,6.93,0,0,1,12.12,0l35.49,62.65a7.17,7.17,0,0,1,0,7.13A6.9,6.9,0,0,1,95.49,113.45Zm-70.33-7.52H94.83L60,44.45ZM56.31 65.25 h7.38v23.27h-7.38zM56.31 92.5 h7.38v7.38h-7.38z");
             MsgIcon.Height = 150;
             MsgIcon.Width = 120;
-            Color myRgbColor = new Color();
-            myRgbColor = (Color)ColorConverter.ConvertFromString("#ceced2");
+            Color myRgbColor = (Color)ColorConverter.ConvertFromString("#ceced2");
             MsgIcon.Fill = new SolidColorBrush(myRgbColor);
 
         }

@@ -24,14 +24,14 @@ namespace recoverx.Pages
         /// Ticks every second on the UI thread, so the handler may touch controls directly; it is
         /// stopped when the run finishes or the user stops.
         /// </summary>
-        DispatcherTimer timersTimer;
+        DispatcherTimer progressTimer;
         
         /// <summary>
         /// True when the user stopped the run, false when the engine reported completion; the
         /// result page is chosen from it.
         /// </summary>
         public bool stopflag { get; set; }
-        private readonly System.ComponentModel.BackgroundWorker GA4trackCountWorker = new System.ComponentModel.BackgroundWorker();
+        private readonly BackgroundWorker GA4trackCountWorker = new BackgroundWorker();
         /// <summary>
         /// Folders already present before this run; compared case-insensitively because Windows
         /// paths are.
@@ -50,7 +50,7 @@ namespace recoverx.Pages
 
             // Recovery runs on its own thread so the UI stays responsive; progress is read by
             // polling, not by callbacks from this thread.
-            Thread trd = new Thread(() =>
+            Thread recoveryThread = new Thread(() =>
             {
                 // A run that never started ends as a stop with nothing found, instead of waiting
                 // for the engine.
@@ -59,19 +59,19 @@ namespace recoverx.Pages
                     Dispatcher.Invoke(() =>
                     {
                         stopflag = true;
-                        timersTimer.Stop();
+                        progressTimer.Stop();
                         fileFindType = "";
                         CalculateFileCounts();
                         GA4trackCountWorker.RunWorkerAsync();
                     });
                 }
             });
-            trd.Start();
+            recoveryThread.Start();
 
-            timersTimer = new DispatcherTimer();
-            timersTimer.Interval = new TimeSpan(0, 0, 1);
-            timersTimer.Tick += timersTimer_Tick;
-            timersTimer.Start();
+            progressTimer = new DispatcherTimer();
+            progressTimer.Interval = new TimeSpan(0, 0, 1);
+            progressTimer.Tick += progressTimer_Tick;
+            progressTimer.Start();
 
             DiskName.Content = RecoverProcess.diskname;
             global_var.isRecovering = true;
@@ -79,15 +79,15 @@ namespace recoverx.Pages
             // The worker repairs files and sends per-file statistics off the UI thread; it is
             // started from only one place per run: the stop path, the completion path or a failed
             // start.
-            GA4trackCountWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(GA4trackCountBW_DoWork);
+            GA4trackCountWorker.DoWork += new DoWorkEventHandler(GA4trackCountWorker_DoWork);
             GA4trackCountWorker.WorkerReportsProgress = true;
-            GA4trackCountWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(GA4trackCountBW_RunWorkerCompleted);
+            GA4trackCountWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(GA4trackCountWorker_RunWorkerCompleted);
         }
 
         /// <summary>
         /// Runs on a worker thread, so control access has to go through the dispatcher.
         /// </summary>
-        private void GA4trackCountBW_DoWork(object sender, DoWorkEventArgs e)
+        private void GA4trackCountWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Disables Stop while repair runs, so a second stop cannot restart the worker while it
             // is busy.
@@ -151,7 +151,7 @@ namespace recoverx.Pages
         /// <summary>
         /// Back on the UI thread; this replaces the page content with the result page.
         /// </summary>
-        private void GA4trackCountBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void GA4trackCountWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             BtnStop.IsEnabled = true;
             if (stopflag)
@@ -172,8 +172,8 @@ namespace recoverx.Pages
         /// </summary>
         private void BtnStop_Click(object sender, RoutedEventArgs e)
         {
-            MsgDialog MyMsg = new MsgDialog();
-            var thisDialog = new ModernDialog();
+            MsgDialog msgPage = new MsgDialog();
+            var dialog = new ModernDialog();
             Button okButton = new Button()
             {
                 Content = recoverx.Resources.Resources.strConfirm,
@@ -184,23 +184,23 @@ namespace recoverx.Pages
                 Content = recoverx.Resources.Resources.strCancel,
                 Style = new Style(typeof(Button), this.FindResource("PawButton") as Style)
             };
-            thisDialog.Buttons = new Button[] { okButton, cancelButton };
-            MyMsg.MsgIcon.Data = System.Windows.Media.Geometry.Parse(global_var.WrnIconData);
-            System.Windows.Media.Color myClr = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#ceced2");
-            MyMsg.MsgIcon.Fill = new System.Windows.Media.SolidColorBrush(myClr);
-            thisDialog.Title = recoverx.Resources.Resources.recover;
-            thisDialog.Content = MyMsg;
-            thisDialog.SizeToContent = SizeToContent.WidthAndHeight;
-            MyMsg.MsgText.Text = recoverx.Resources.Resources.msg_confirm_stop_recovering;
+            dialog.Buttons = new Button[] { okButton, cancelButton };
+            msgPage.MsgIcon.Data = System.Windows.Media.Geometry.Parse(global_var.WrnIconData);
+            System.Windows.Media.Color color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#ceced2");
+            msgPage.MsgIcon.Fill = new System.Windows.Media.SolidColorBrush(color);
+            dialog.Title = recoverx.Resources.Resources.recover;
+            dialog.Content = msgPage;
+            dialog.SizeToContent = SizeToContent.WidthAndHeight;
+            msgPage.MsgText.Text = recoverx.Resources.Resources.msg_confirm_stop_recovering;
             okButton.Click += (ss, ee) => {
                 // Order matters. The engine is stopped and the timer halted before counting, so a
                 // late tick cannot also see completion and start the worker a second time.
-                thisDialog.Close();
+                dialog.Close();
                 // A halted timer means the run already ended and started the worker itself.
-                if (!timersTimer.IsEnabled) return;
+                if (!progressTimer.IsEnabled) return;
                 TestDisk.stopRecover();
                 stopflag = true;
-                timersTimer.Stop();
+                progressTimer.Stop();
                 try
                 {
                     GlobalValues.GA4tracker.trackEventAsync(EventName.result, ref GlobalValues.parameters, GlobalValues.user,
@@ -219,8 +219,8 @@ namespace recoverx.Pages
                 GA4trackCountWorker.RunWorkerAsync();
             };
 
-            cancelButton.Click += (ss, ee) => { thisDialog.Close(); };
-            thisDialog.Show();
+            cancelButton.Click += (ss, ee) => { dialog.Close(); };
+            dialog.Show();
         }
 
         /// <summary>
@@ -318,24 +318,24 @@ namespace recoverx.Pages
         {
             RecoveryOption recoveryOption = RecoveryOption.getRecoveryOptionInstance();
             // Example: "jpg:3,png:2" gives 5 for a category whose entries are named jpg and png.
-            string[] strArray = fileFindType.Split(',');
-            GlobalValues.pic_count = CalculateFileCount(recoveryOption.picture, strArray);
-            GlobalValues.video_count = CalculateFileCount(recoveryOption.video, strArray);
-            GlobalValues.doc_count = CalculateFileCount(recoveryOption.document, strArray);
-            GlobalValues.other_count = CalculateFileCount(recoveryOption.others, strArray);
-            GlobalValues.apple_count = CalculateFileCount(recoveryOption.apple, strArray);
+            string[] foundTypes = fileFindType.Split(',');
+            GlobalValues.pic_count = CalculateFileCount(recoveryOption.picture, foundTypes);
+            GlobalValues.video_count = CalculateFileCount(recoveryOption.video, foundTypes);
+            GlobalValues.doc_count = CalculateFileCount(recoveryOption.document, foundTypes);
+            GlobalValues.other_count = CalculateFileCount(recoveryOption.others, foundTypes);
+            GlobalValues.apple_count = CalculateFileCount(recoveryOption.apple, foundTypes);
         }
 
         /// <summary>
         /// The argument is dynamic: each element must expose a name member, and a missing member
         /// only fails at runtime.
         /// </summary>
-        private int CalculateFileCount(dynamic fileArray, string[] strType)
+        private int CalculateFileCount(dynamic fileArray, string[] foundTypes)
         {
             int count = 0;
             foreach (var file in fileArray)
             {
-                foreach (var str in strType)
+                foreach (var str in foundTypes)
                 {
                     var parts = str.Split(':');
                     // Pairs without a colon are skipped. Names are matched exactly and
@@ -349,7 +349,7 @@ namespace recoverx.Pages
             return count;
         }
 
-        private void timersTimer_Tick(object sender, EventArgs e)
+        private void progressTimer_Tick(object sender, EventArgs e)
         {
             // The buffer sizes are the capacities handed to the engine, which fills them as
             // NUL-padded byte text.
@@ -358,9 +358,7 @@ namespace recoverx.Pages
             byte[] bProgressStatus = new byte[16];
             byte[] bReadingSector = new byte[48];
             byte[] bFileFound = new byte[512];
-            int nResult;
-
-            nResult = TestDisk.getInformation(bElapsedTime, bEstimatedTime, bProgressStatus, bReadingSector, bFileFound);
+            int nResult = TestDisk.getInformation(bElapsedTime, bEstimatedTime, bProgressStatus, bReadingSector, bFileFound);
 
             string elapsedTime = ConvertDllData(bElapsedTime);
             string estimatedTime = ConvertDllData(bEstimatedTime);
@@ -385,7 +383,7 @@ namespace recoverx.Pages
                     // Non-numeric text throws and is reported as a failure.
                     if ((int.Parse(progressStatus) > 100) || (int.Parse(progressStatus) < 0))
                     {
-                        progress.Content = 0.ToString() + "%";
+                        progress.Content = "0%";
                         this.Elapsedtime.Content = elapsedTime;
                     }
                     else
@@ -400,7 +398,7 @@ namespace recoverx.Pages
                     {
                         stopflag = false;
                         fileFindType = fileFound;
-                        timersTimer.Stop();
+                        progressTimer.Stop();
                         //calculate count
                         CalculateFileCounts();
                         GA4trackCountWorker.RunWorkerAsync();
@@ -426,7 +424,7 @@ namespace recoverx.Pages
                         new Dictionary<string, string>()
                         {
                             {EventParameter.recoveryresult, RecoveryResult.fail },
-                            {EventParameter.exceptionreason, "Recoverexception:  " + exp.Message.ToString()}
+                            {EventParameter.exceptionreason, "Recoverexception:  " + exp.Message}
                         });
                 }
             }

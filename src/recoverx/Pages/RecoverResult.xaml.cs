@@ -50,12 +50,12 @@ namespace recoverx.Pages
 
         private void BtnOpenDisk_Click(object sender, RoutedEventArgs e)
         {
-            using (Process MyCommand = new Process())
+            using (Process explorer = new Process())
             {
-                MyCommand.StartInfo.FileName = RecoverResult.strOpenForUser;
+                explorer.StartInfo.FileName = strOpenForUser;
                 // The path is quoted, so explorer takes a comma or space in it as part of the path.
-                MyCommand.StartInfo.Arguments = "\"" + global_var.destination_path + "\"";
-                MyCommand.Start();
+                explorer.StartInfo.Arguments = "\"" + global_var.destination_path + "\"";
+                explorer.Start();
             }
         }
 

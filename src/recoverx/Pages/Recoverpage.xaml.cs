@@ -29,13 +29,13 @@ namespace recoverx.Pages
         private bool isNextClick = false;
         private List<disk_t> DiskList;       
         int partitionNum;
-        private List<Common.TestDisk.disk_t> DisplayDiskList = new List<disk_t>();
+        private List<disk_t> DisplayDiskList = new List<disk_t>();
         private List<partition_t> PartitionList = new List<partition_t>();
         private List<string> WMIDiskNameList;
         private List<long> WMIDiskSizeList;
         private disk_t currentDisk;
         public event EventHandler OnHomeClick;
-        private List<Common.TestDisk.device_type> WMIDiskList;
+        private List<device_type> WMIDiskList;
         private RecoveryOption recoveryOption;
         public Recoverpage()
         {
@@ -295,9 +295,9 @@ namespace recoverx.Pages
                         {
                             item.nameLabel.Content = "No Name";
                             // WMI numbers the disk as in PHYSICALDRIVEn and the partition from 0.
-                            String FileName = GetVolumnName(Convert.ToInt32(currentDisk.device.ToUpper().Replace(@"\\.\PHYSICALDRIVE", "")), PartitionList[i].part_index - 1);
-                            if (FileName != "")
-                                item.nameLabel.Content = FileName;
+                            String volumeLabel = GetVolumnName(Convert.ToInt32(currentDisk.device.ToUpper().Replace(@"\\.\PHYSICALDRIVE", "")), PartitionList[i].part_index - 1);
+                            if (volumeLabel != "")
+                                item.nameLabel.Content = volumeLabel;
                         } else
                         {
                             item.nameLabel.Content = PartitionList[i].fsname;
@@ -321,7 +321,7 @@ namespace recoverx.Pages
                         }
                         else
                         {
-                            string number = Format.FindDiskName(currentDisk.device.ToUpper());
+                            Format.FindDiskName(currentDisk.device.ToUpper());
                             type = "Unknown";
                         }
                         item.formatLabel.Content = type;
@@ -338,17 +338,17 @@ namespace recoverx.Pages
         }
 
         //get the partition size
-        private ulong getUnKnownDevice(int DiskIndex, int PartitionIndex)
+        private ulong getPartitionSize(int DiskIndex, int PartitionIndex)
         {
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2",
                         "SELECT * FROM Win32_DiskPartition where DiskIndex=" + DiskIndex + "  AND index=" + PartitionIndex);
             string size="";
-            ulong AppleSize = 0;
+            ulong partitionSize = 0;
             foreach (ManagementObject queryObj in searcher.Get())
             {
                 Console.WriteLine("Type:{0}", (string)queryObj["Type"]);
                 Console.WriteLine("Size :{0}", (ulong)queryObj["Size"]);
-                AppleSize =(ulong)queryObj["Size"];
+                partitionSize =(ulong)queryObj["Size"];
                 // size is only logged. The return value is the raw byte count of the last
                 // partition that matched, or 0 if none matched.
                 if ((ulong)queryObj["Size"] < 1024 * 1024 * 1024L)
@@ -361,7 +361,7 @@ namespace recoverx.Pages
                 }
                 Console.WriteLine("size:{0}",size);
             }
-            return AppleSize;
+            return partitionSize;
         }
 
         private void partitionItem_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -381,8 +381,7 @@ namespace recoverx.Pages
             }
 
 
-            Color color = new Color(); 
-            color = (Color)ColorConverter.ConvertFromString("#007aff");
+            Color color = (Color)ColorConverter.ConvertFromString("#007aff");
             listItem.disk.Background = new SolidColorBrush(color);
             Console.WriteLine("SelectedIndex " + DiskListView.SelectedIndex);
 
@@ -396,8 +395,8 @@ namespace recoverx.Pages
 
             BtnNext.IsEnabled = true;
 
-            using (ManagementClass win32cs = new ManagementClass("Win32_DiskDrive"))
-            using (ManagementObjectCollection instances = win32cs.GetInstances())
+            using (ManagementClass diskDriveClass = new ManagementClass("Win32_DiskDrive"))
+            using (ManagementObjectCollection instances = diskDriveClass.GetInstances())
             {
                 foreach (ManagementObject disk in instances)
                 {
@@ -420,10 +419,9 @@ namespace recoverx.Pages
                 // valid row. The catch below swallows that failure.
                 if (preItemIndex >= 0)
                 {
-                    Color color = new Color();
                     DiskListItem preListItem = DiskListView.Items[preItemIndex] as DiskListItem;
 
-                    color = (Color)ColorConverter.ConvertFromString("#ffffff");
+                    Color color = (Color)ColorConverter.ConvertFromString("#ffffff");
                     preListItem.disk.Background = new SolidColorBrush(color);
                     color = (Color)ColorConverter.ConvertFromString("#000000");
                     preListItem.nameLabel.Foreground = new SolidColorBrush(color);
@@ -432,9 +430,8 @@ namespace recoverx.Pages
                 }
                 if (DiskListView.SelectedIndex >= 0)
                 {
-                    Color color = new Color();
                     DiskListItem listItem = DiskListView.Items[DiskListView.SelectedIndex] as DiskListItem;
-                    color = (Color)ColorConverter.ConvertFromString("#007aff");
+                    Color color = (Color)ColorConverter.ConvertFromString("#007aff");
                     listItem.disk.Background = new SolidColorBrush(color);
                     color = (Color)ColorConverter.ConvertFromString("#ffffff");
                     listItem.nameLabel.Foreground = new SolidColorBrush(color);
@@ -448,9 +445,9 @@ namespace recoverx.Pages
             }
         }
 
-        public void showBackupFolderStep(bool ishow)
+        public void showBackupFolderStep(bool isShow)
         {
-            if (ishow)
+            if (isShow)
             {
                 pathLabel.Visibility = Visibility.Visible;
                 DiskGrid.Visibility = Visibility.Visible;
@@ -470,7 +467,7 @@ namespace recoverx.Pages
         /// PartitionList is rebuilt for the given disk. Any WMI failure on one partition is
         /// skipped, and the scan carries on.
         /// </summary>
-        private void ScanPartition(Common.TestDisk.disk_t disk)
+        private void ScanPartition(disk_t disk)
         {
             PartitionList.Clear();
             ManagementObjectSearcher diskDriveObjs = new ManagementObjectSearcher("select * from Win32_DiskDrive");
@@ -541,10 +538,11 @@ namespace recoverx.Pages
                                     // Split the WMI relative path on '#', ',' and '"'. For
                                     // Win32_DiskPartition.DeviceID="Disk #1, Partition #0" the
                                     // pieces are [.., "Disk ", "1", " Partition ", "0", ""], so
-                                    // aa[2] is the disk number and aa[4] is the partition number.
-                                    string[] aa = partitionObj.Path.RelativePath.Split(new char[] { '#', ',' ,'"'});
-                                    int diskIndex = Convert.ToInt32(aa[2]);
-                                    int partitionIndex = Convert.ToInt32(aa[4]);
+                                    // pathParts[2] is the disk number and pathParts[4] is the
+                                    // partition number.
+                                    string[] pathParts = partitionObj.Path.RelativePath.Split(new char[] { '#', ',' ,'"'});
+                                    int diskIndex = Convert.ToInt32(pathParts[2]);
+                                    int partitionIndex = Convert.ToInt32(pathParts[4]);
                                     partition_t partition = new partition_t();
                                     partition.fsname = "";
                                     partition.blocksize = 0;
@@ -552,14 +550,13 @@ namespace recoverx.Pages
                                     partition.flags = 0;
                                     partition.info = "";
                                     partition.part_offset = 0;
-                                    int ll = int.Parse(findString.ToString().Substring(findString.ToString().Length - 1, 1));
                                     partition.fsname = GetVolumnName(diskIndex, partitionIndex);
                                     // A partition with no logical disk takes its number from its
                                     // WMI index, counted from 1, with info "NTFS". Its label and
                                     // size come from separate WMI queries.
                                     partition.part_index = partitionIndex + 1;
                                     partition.info = "NTFS";
-                                    partition.part_size = getUnKnownDevice(diskIndex, partitionIndex);                                  
+                                    partition.part_size = getPartitionSize(diskIndex, partitionIndex);                                  
                                     PartitionList.Add(partition);
                             }
                         }
@@ -676,11 +673,11 @@ namespace recoverx.Pages
                 if (SetOption(ref option))
                 {
                     //set Disk
-                    recoverx.Common.TestDisk.mDisk = currentDisk.device;
-                    recoverx.Common.TestDisk.mSavePath = pathText.Text;
+                    TestDisk.mDisk = currentDisk.device;
+                    TestDisk.mSavePath = pathText.Text;
                     global_var.destination_path = pathText.Text;
-                    recoverx.Common.TestDisk.mOption = option;
-                    recoverx.Common.TestDisk.mPartition = partitionNum.ToString();
+                    TestDisk.mOption = option;
+                    TestDisk.mPartition = partitionNum.ToString();
 
                     Console.WriteLine(mModel);                    
 
@@ -708,8 +705,7 @@ namespace recoverx.Pages
             dialog.Buttons = new Button[] { confirmBtn };
             page.MsgIcon.Data = Geometry.Parse(global_var.WrnIconData);
 
-            Color color = new Color();
-            color = (Color)ColorConverter.ConvertFromString("#ceced2");
+            Color color = (Color)ColorConverter.ConvertFromString("#ceced2");
             page.MsgIcon.Fill = new SolidColorBrush(color);
             dialog.Title = recoverx.Resources.Resources.recover;
             dialog.Content = page;
@@ -875,7 +871,7 @@ namespace recoverx.Pages
             {
                 pathText.Text = folderBrowser.SelectedPath;
                 // The chosen folder is also stored globally for use beyond this page.
-                Common.global_var.destination_path = folderBrowser.SelectedPath;
+                global_var.destination_path = folderBrowser.SelectedPath;
             }
         }
 
