@@ -1,5 +1,4 @@
 using Microsoft.AppCenter.Crashes;
-using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -12,7 +11,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 
@@ -114,27 +112,27 @@ namespace recoverx
         /// </summary>
         public void trackEventAsync(string eventName, ref Dictionary<string, string> parameters, Dictionary<string, string> user, Dictionary<string, string> customizeParameters)
         {
-            foreach (KeyValuePair<string, string> param2 in customizeParameters)
+            foreach (KeyValuePair<string, string> param in customizeParameters)
             {
-                parameters[param2.Key] = param2.Value;
+                parameters[param.Key] = param.Value;
             }
 
             // Serialization must happen before the custom keys are removed and before the thread
             // starts, because the background thread only sees this finished string and never the
             // mutable dictionaries.
-            string text = ConvertToJSONData(eventName, user, parameters);
+            string json = ConvertToJSONData(eventName, user, parameters);
             if (customizeParameters.Count != 0)
             {
-                foreach (KeyValuePair<string, string> param3 in customizeParameters)
+                foreach (KeyValuePair<string, string> param in customizeParameters)
                 {
-                    parameters.Remove(param3.Key);
+                    parameters.Remove(param.Key);
                 }
             }
             // Each event gets its own foreground thread, so a slow post can keep the process alive
             // after the UI closes.
             Thread thread = new Thread(delegate ()
             {
-                trackEvent(text);
+                trackEvent(json);
             });
             thread.Start();
         }
@@ -154,30 +152,29 @@ namespace recoverx
             // The body has the form {"client_id", "user_properties": {key: {"value": v}},
             // "events": [{"name", "params": {...}}]}. Each user property is wrapped in a value
             // object, while event params stay flat strings.
-            dynamic val = new JObject();
-            val.Add("client_id", GoogleClientID);
-            dynamic val2 = new JObject();
+            dynamic body = new JObject();
+            body.Add("client_id", GoogleClientID);
+            dynamic userProperties = new JObject();
             foreach (KeyValuePair<string, string> item in user)
             {
-                dynamic val3 = new JObject();
-                val3.Add("value", item.Value);
-                val2.Add(item.Key, val3);
+                dynamic property = new JObject();
+                property.Add("value", item.Value);
+                userProperties.Add(item.Key, property);
             }
-            dynamic val4 = new JArray();
-            dynamic val5 = new JObject();
-            val5.Add("name", name);
-            dynamic val6 = new JObject();
-            foreach (KeyValuePair<string, string> item2 in param)
+            dynamic events = new JArray();
+            dynamic eventObject = new JObject();
+            eventObject.Add("name", name);
+            dynamic eventParams = new JObject();
+            foreach (KeyValuePair<string, string> item in param)
             {
-                val6.Add(item2.Key, item2.Value);
+                eventParams.Add(item.Key, item.Value);
             }
-            val5.Add("params", val6);
-            val4.Add(val5);
-            val.Add("user_properties", val2);
-            val.Add("events", val4);
-            Console.WriteLine(val.ToString());
-            string result = Convert.ToString(val.ToString());
-            return result;
+            eventObject.Add("params", eventParams);
+            events.Add(eventObject);
+            body.Add("user_properties", userProperties);
+            body.Add("events", events);
+            Console.WriteLine(body.ToString());
+            return body.ToString();
         }
 
         private void postData(Dictionary<string, string> param, string jsonData)
@@ -200,13 +197,13 @@ namespace recoverx
                         stringBuilder.Append(key).Append("=").Append(Uri.EscapeUriString(param[key].ToString()));
                     }
                 }
-                string text = googleURL + "?" + stringBuilder;
+                string url = googleURL + "?" + stringBuilder;
                 try
                 {
                     using (WebClient webClient = new WebClient())
                     {
                         webClient.Headers.Add(HttpRequestHeader.ContentType, "application/json;charset=utf-8");
-                        webClient.UploadData(text, "POST", Encoding.UTF8.GetBytes(jsonData));
+                        webClient.UploadData(url, "POST", Encoding.UTF8.GetBytes(jsonData));
                     }
                 }
                 catch

@@ -188,7 +188,7 @@ namespace recoverx
 
 
             PropertyData pd = e.NewEvent.Properties["TargetInstance"];
-            string EventType = e.NewEvent.ClassPath.ToString();
+            string eventType = e.NewEvent.ClassPath.ToString();
 
 
             ManagementBaseObject mbo = pd.Value as ManagementBaseObject;
@@ -219,7 +219,7 @@ namespace recoverx
                 ///////////////////////////////////////////////////////////////////
                 //------------Inserting New Device------------------//
 
-                if ((EventType != null && EventType.Contains("Creation")) && Pages.Recoverpage.getInstance().FileSelectGrid.Visibility==Visibility.Visible&& Pages.Recoverpage.getInstance().isSupportApple)
+                if ((eventType != null && eventType.Contains("Creation")) && Pages.Recoverpage.getInstance().FileSelectGrid.Visibility==Visibility.Visible&& Pages.Recoverpage.getInstance().isSupportApple)
                 {
                     Pages.Recoverpage.getInstance().AppleListBoxItem.IsEnabled = true;
                 }
@@ -276,7 +276,7 @@ namespace recoverx
         {
 
             //WMIDiskList 去抓Win API ，可是因為遇到WIN 10/8.1 (和PC廠商的問題) 使window集不幸給出失敗的答案
-            bool result = true;
+            bool isNew = true;
             WMIDiskSizeList.Clear();
             WMIDiskNameList.Clear();
             WMIDiskList.Clear();
@@ -286,48 +286,48 @@ namespace recoverx
             foreach (var disk in DriveInfo.GetDrives())
             {
                 // Get disk ID
-                string PhysicalDrive = Utils.GetPhysicalDrive(disk.Name.Replace("\\", ""));
+                string physicalDrive = Utils.GetPhysicalDrive(disk.Name.Replace("\\", ""));
 
-                if (PhysicalDrive != "" && PhysicalDrive != null)
+                if (physicalDrive != "" && physicalDrive != null)
                 {
                     foreach (device_type device in WMIDiskList)
                     {
-                        if (device.DeviceID == PhysicalDrive)
+                        if (device.DeviceID == physicalDrive)
                         {
-                            result = false;
+                            isNew = false;
                         }
                     }
-                    if (result)
+                    if (isNew)
                     {
-                        WMIDiskList.Add(new device_type { DeviceID = PhysicalDrive, MediaType = disk.DriveType.ToString() });
+                        WMIDiskList.Add(new device_type { DeviceID = physicalDrive, MediaType = disk.DriveType.ToString() });
                         WMIDiskNameList.Add(disk.Name);
                         WMIDiskSizeList.Add(0);
                     }
-                    result = true;
+                    isNew = true;
                 }
             }
 
             //Win32_DiskDrive：實體焼S驅動器 
-            using (ManagementObjectSearcher Disk_Searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive"))
+            using (ManagementObjectSearcher diskSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive"))
             {
                 //Physical Disk Number, need to match with DeviceID 
-                List<string> Disk_Num = Disk_Searcher.Get().OfType<ManagementObject>().Select(o => o.Properties["DeviceID"].Value.ToString()).ToList();
+                List<string> diskIds = diskSearcher.Get().OfType<ManagementObject>().Select(o => o.Properties["DeviceID"].Value.ToString()).ToList();
 
-                for (int i = 0; i < Disk_Num.Count; i++)
+                for (int i = 0; i < diskIds.Count; i++)
                 {
-                    bool ExistState = false;
+                    bool exists = false;
                     for (int j = 0; j < WMIDiskList.Count; j++)
                     {
-                        if (Disk_Num[i].Contains(WMIDiskList[j].DeviceID))
+                        if (diskIds[i].Contains(WMIDiskList[j].DeviceID))
                         {
-                            ExistState = true;
+                            exists = true;
                             break;
                         }
 
                     }
-                    if (ExistState == false)
+                    if (exists == false)
                     {
-                        WMIDiskList.Add(new device_type { DeviceID = Disk_Num[i], MediaType = "" });
+                        WMIDiskList.Add(new device_type { DeviceID = diskIds[i], MediaType = "" });
                         WMIDiskSizeList.Add(0);
                     }
                 }
@@ -434,39 +434,39 @@ namespace recoverx
         {
             bool result = false;
             string out_version = "";
-            string out_url = "";
+            string out_checksum = "";
             string nowVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            int intDG = nowVersion.LastIndexOf('.');
-            nowVersion = nowVersion.Substring(0, intDG);
+            int lastDot = nowVersion.LastIndexOf('.');
+            nowVersion = nowVersion.Substring(0, lastDot);
 
-            Utils.readWebXml(ref out_version, ref out_url);
+            Utils.readWebXml(ref out_version, ref out_checksum);
 
-            if (out_version == "" | out_url == "")
+            if (out_version == "" | out_checksum == "")
             {
                 result = false;
             }
             else if (nowVersion != out_version)
             {
-                string[] sourceStr = nowVersion.Split('.');
-                string[] outStr = out_version.Split('.');
+                string[] nowParts = nowVersion.Split('.');
+                string[] serverParts = out_version.Split('.');
 
                 //試驗版本為0.XX.X   release版本為1.XX..X x.測試版 (ex. 35,36  1.正式版(ex. 1.1,1.2)
 
-                if ((int.Parse(outStr[0]) > int.Parse(sourceStr[0])))
+                if ((int.Parse(serverParts[0]) > int.Parse(nowParts[0])))
                 {
                     result = true;
                 }
-                else if ((int.Parse(outStr[0]) == int.Parse(sourceStr[0])))
+                else if ((int.Parse(serverParts[0]) == int.Parse(nowParts[0])))
                 {
-                    //outStr maybe 1.01.4 or 1.10.0
-                    if ((int.Parse(outStr[1]) > int.Parse(sourceStr[1])))
+                    //serverParts maybe 1.01.4 or 1.10.0
+                    if ((int.Parse(serverParts[1]) > int.Parse(nowParts[1])))
                     {
                         result = true;
                         global_var.SWUpgradeReminderIsShow = true;
 
                     }
                     // The third part counts only when the server gives one, e.g. 1.10.1 over 1.10.0.
-                    else if ((int.Parse(outStr[1]) == int.Parse(sourceStr[1])) && outStr.Length > 2 && (int.Parse(outStr[2]) > int.Parse(sourceStr[2])))
+                    else if ((int.Parse(serverParts[1]) == int.Parse(nowParts[1])) && serverParts.Length > 2 && (int.Parse(serverParts[2]) > int.Parse(nowParts[2])))
                     {
                         result = true;
                         global_var.SWUpgradeReminderIsShow = true;
@@ -517,9 +517,9 @@ namespace recoverx
             }
         }
 
-        private delegate bool DelegateToolBoxUprade();
+        private delegate bool DelegateToolBoxUpgrade();
 
-        private static DelegateToolBoxUprade delegateToolBoxUpgrade;
+        private static DelegateToolBoxUpgrade delegateToolBoxUpgrade;
 
         private bool showUpdateDialog()
         {
@@ -661,18 +661,18 @@ namespace recoverx
         ///</summary>
         private string getAppVersion()
         {
-            string temp = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            string version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             //always save test version first
-            int intDG = temp.LastIndexOf('.');
-            temp = temp.Substring(0, intDG);
+            int lastDot = version.LastIndexOf('.');
+            version = version.Substring(0, lastDot);
 
-            intDG = int.Parse(temp.Substring(temp.LastIndexOf('.') + 1));
-            if (intDG == 0)
+            int lastPart = int.Parse(version.Substring(version.LastIndexOf('.') + 1));
+            if (lastPart == 0)
             {
-                temp = temp.Substring(0, temp.LastIndexOf('.'));
+                version = version.Substring(0, version.LastIndexOf('.'));
             }
 
-            return temp;
+            return version;
 
         }
 

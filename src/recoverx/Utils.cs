@@ -129,8 +129,7 @@ namespace recoverx {
                 Stream receiveStream = objResponse.GetResponseStream();
                 StreamReader readStream = new StreamReader(receiveStream);
 
-                string text = String.Empty;
-                text = readStream.ReadToEnd();
+                string text = readStream.ReadToEnd();
                 XmlDocument xml = new XmlDocument();
                 // With no resolver, DTDs and external entities in the downloaded XML are not
                 // fetched.
@@ -144,7 +143,7 @@ namespace recoverx {
                 checksum = node.NextSibling.InnerText;
             }
             catch (Exception ex) {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
                 return;
             }
             finally {
@@ -162,7 +161,6 @@ namespace recoverx {
             var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem");
 
             foreach (ManagementObject os_win in searcher.Get()) {
-                os = "";
                 os = os_win["Caption"].ToString() + " ";
 
                 if (os_win["CSDVersion"] != null)
@@ -178,15 +176,7 @@ namespace recoverx {
         /// </summary>
         public static bool OSBitsInfo() {
             char[] chars = new char[256];
-            bool ret = false;
-
-            if (Utils.GetSystemWow64Directory(chars, (uint)chars.Length) != 0) {
-                ret = true;
-            } else {
-                ret = false;
-            }
-
-            return ret;
+            return Utils.GetSystemWow64Directory(chars, (uint)chars.Length) != 0;
         }
     }
 }

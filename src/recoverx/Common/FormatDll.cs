@@ -45,7 +45,7 @@ namespace recoverx.Common
         /// </summary>
         public static bool CheckIsWriteProtect(IntPtr hDevice)
         {
-            uint num = 0;
+            uint written = 0;
             // A null handle is reported as protected rather than probed.
             if (hDevice == IntPtr.Zero)
             {
@@ -55,10 +55,10 @@ namespace recoverx.Common
             byte[] buffer = new byte[0x200];
             // Seeks to the start so the test write always lands at offset 0.
             DiskBench.SetFilePointerEx(hDevice, 0L, IntPtr.Zero, 0);
-            DiskBench.WriteFile(hDevice, buffer, 0x200, out num, IntPtr.Zero);
+            DiskBench.WriteFile(hDevice, buffer, 0x200, out written, IntPtr.Zero);
             // Only a complete 512-byte write counts as writable; a short or failed write leaves
-            // num below 0x200 and reports protection.
-            if (num == 0x200)
+            // written below 0x200 and reports protection.
+            if (written == 0x200)
             {
                 return false;
             }

@@ -33,15 +33,15 @@ namespace recoverx.Common
         {
             try
             {
-                bool flag = false;
-                bool flag2 = false;
-                bool flag3 = false;
-                bool flag4 = false;
-                bool flag5 = false;
+                bool pictureReported = false;
+                bool videoReported = false;
+                bool documentReported = false;
+                bool othersReported = false;
+                bool appleReported = false;
                 // The five arrays are read as one flat index space that matches the layout of
                 // mOption. Adding, removing or reordering an entry moves every later index, so
                 // mOption has to change with it.
-                string[] textArray1 = new string[14]
+                string[] pictureTypes = new string[14]
                 {
                     "avif",
                     "bmp",
@@ -58,7 +58,7 @@ namespace recoverx.Common
                     "tif",
                     "webp"
                 };
-                string[] textArray2 = new string[10]
+                string[] videoTypes = new string[10]
                 {
                     "asf",
                     "m2ts",
@@ -71,7 +71,7 @@ namespace recoverx.Common
                     "ts",
                     "wtv"
                 };
-                string[] textArray3 = new string[9]
+                string[] documentTypes = new string[9]
                 {
                     "cwk",
                     "doc",
@@ -83,7 +83,7 @@ namespace recoverx.Common
                     "txt",
                     "xlsx"
                 };
-                string[] textArray4 = new string[9]
+                string[] otherTypes = new string[9]
                 {
                     "aif",
                     "fcp",
@@ -95,31 +95,31 @@ namespace recoverx.Common
                     "ra",
                     "rm"
                 };
-                string[] textArray5 = new string[]
+                string[] appleTypes = new string[]
                 {
                     "heic"
                 };
                 // These running totals mark where each category ends: 14, 24, 33, 42 and 43. For
                 // example, i = 30 falls in the third array at 30 - 24 = 6, which is "txt".
-                int length = textArray1.Length;
-                int num2 = length + textArray2.Length;
-                int num3 = num2 + textArray3.Length;
-                int num4 = num3 + textArray4.Length;
-                int index = num4 + textArray5.Length;
+                int pictureEnd = pictureTypes.Length;
+                int videoEnd = pictureEnd + videoTypes.Length;
+                int documentEnd = videoEnd + documentTypes.Length;
+                int othersEnd = documentEnd + otherTypes.Length;
+                int optionCount = othersEnd + appleTypes.Length;
                 string mainData = "";
                 // mOption must hold at least 43 entries, or the loop throws and the failure path
                 // runs. Only a byte value of 1 enables a type.
-                for (int i = 0; i < index; i++)
+                for (int i = 0; i < optionCount; i++)
                 {
                     if (mOption[i] == 1)
                     {
                         string filetype = "";
-                        if (i < length)
+                        if (i < pictureEnd)
                         {
-                            filetype = textArray1[i];
+                            filetype = pictureTypes[i];
                             // Each category sends one analytics event per run, no matter how many
                             // of its types are selected.
-                            if (!flag)
+                            if (!pictureReported)
                             {
                                 GlobalValues.GA4tracker.trackEventAsync(EventName.type, ref GlobalValues.parameters, GlobalValues.user, new Dictionary<string, string>
                                 {
@@ -128,13 +128,13 @@ namespace recoverx.Common
                                         RecoverFileType.pic
                                     }
                                 });
-                                flag = true;
+                                pictureReported = true;
                             }
                         }
-                        else if (i < num2)
+                        else if (i < videoEnd)
                         {
-                            filetype = textArray2[i - length];
-                            if (!flag2)
+                            filetype = videoTypes[i - pictureEnd];
+                            if (!videoReported)
                             {
                                 GlobalValues.GA4tracker.trackEventAsync(EventName.type, ref GlobalValues.parameters, GlobalValues.user, new Dictionary<string, string>
                                 {
@@ -143,13 +143,13 @@ namespace recoverx.Common
                                         RecoverFileType.video
                                     }
                                 });
-                                flag2 = true;
+                                videoReported = true;
                             }
                         }
-                        else if (i < num3)
+                        else if (i < documentEnd)
                         {
-                            filetype = textArray3[i - num2];
-                            if (!flag3)
+                            filetype = documentTypes[i - videoEnd];
+                            if (!documentReported)
                             {
                                 GlobalValues.GA4tracker.trackEventAsync(EventName.type, ref GlobalValues.parameters, GlobalValues.user, new Dictionary<string, string>
                                 {
@@ -158,13 +158,13 @@ namespace recoverx.Common
                                         RecoverFileType.doc
                                     }
                                 });
-                                flag3 = true;
+                                documentReported = true;
                             }
                         }
-                        else if (i < num4)
+                        else if (i < othersEnd)
                         {
-                            filetype = textArray4[i - num3];
-                            if (!flag4)
+                            filetype = otherTypes[i - documentEnd];
+                            if (!othersReported)
                             {
                                 GlobalValues.GA4tracker.trackEventAsync(EventName.type, ref GlobalValues.parameters, GlobalValues.user, new Dictionary<string, string>
                                 {
@@ -173,13 +173,13 @@ namespace recoverx.Common
                                         RecoverFileType.other
                                     }
                                 });
-                                flag4 = true;
+                                othersReported = true;
                             }
                         }
                         else
                         {
-                            filetype = textArray5[i - num4];
-                            if (!flag5)
+                            filetype = appleTypes[i - othersEnd];
+                            if (!appleReported)
                             {
                                 GlobalValues.GA4tracker.trackEventAsync(EventName.type, ref GlobalValues.parameters, GlobalValues.user, new Dictionary<string, string>
                                 {
@@ -188,7 +188,7 @@ namespace recoverx.Common
                                         RecoverFileType.apple
                                     }
                                 });
-                                flag5 = true;
+                                appleReported = true;
                             }
                         }
                         // Each selected type adds "type,enable,". For example, picking jpg and png
@@ -228,7 +228,7 @@ namespace recoverx.Common
                     },
                     { 
                         EventParameter.exceptionreason, 
-                        "Recoverexception:  " + exception.Message.ToString()
+                        "Recoverexception:  " + exception.Message
                     }
                 });
                 return false;
@@ -256,7 +256,7 @@ namespace recoverx.Common
 
         public struct alloc_data_t
         {
-            public TestDisk.td_list_head list;
+            public td_list_head list;
             public ulong start;
             public ulong end;
             public IntPtr file_stat;
@@ -276,7 +276,7 @@ namespace recoverx.Common
             public string description_txt;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x80)]
             public string description_short_txt;
-            private TestDisk.CHSgeometry_t geom;
+            private CHSgeometry_t geom;
             public ulong disk_size;
             [MarshalAs(UnmanagedType.LPStr)]
             public string device;
@@ -289,12 +289,12 @@ namespace recoverx.Common
             /// <summary>
             /// Native function pointers are marshaled as Cdecl delegates.
             /// </summary>
-            public TestDisk.disk_t.descriptionDelegate description;
-            public TestDisk.disk_t.description_shortDelegate description_short;
-            public TestDisk.disk_t.preadDelegate pread;
-            public TestDisk.disk_t.pwriteDelegate pwrite;
-            public TestDisk.disk_t.syncDelegate sync;
-            public TestDisk.disk_t.cleanDelegate clean;
+            public descriptionDelegate description;
+            public description_shortDelegate description_short;
+            public preadDelegate pread;
+            public pwriteDelegate pwrite;
+            public syncDelegate sync;
+            public cleanDelegate clean;
             public IntPtr arch;
             public IntPtr arch_autodetected;
             public IntPtr data;
@@ -377,7 +377,7 @@ namespace recoverx.Common
             public ulong max_filesize;
             public int recover;
             public int enable_by_default;
-            public TestDisk.file_hint_t.register_header_checkDelegate register_header_check;
+            public register_header_checkDelegate register_header_check;
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             public delegate string register_header_checkDelegate(IntPtr file_stat);
         }
@@ -422,17 +422,17 @@ namespace recoverx.Common
             public ulong sb_offset;
             public uint sb_size;
             public uint blocksize;
-            public TestDisk.efi_guid_t part_uuid;
-            public TestDisk.efi_guid_t part_type_gpt;
+            public efi_guid_t part_uuid;
+            public efi_guid_t part_type_gpt;
             public uint part_type_humax;
             public uint part_type_i386;
             public uint part_type_mac;
             public uint part_type_sun;
             public uint part_type_xbox;
-            public TestDisk.upart_type_t upart_type;
-            public TestDisk.status_type_t status;
+            public upart_type_t upart_type;
+            public status_type_t status;
             public uint order;
-            public TestDisk.errcode_type_t errcode;
+            public errcode_type_t errcode;
             public IntPtr arch;
             public int part_index;
             public uint flags;
@@ -458,7 +458,7 @@ namespace recoverx.Common
             public uint carve_free_space_only;
             public uint blocksize;
             public uint pass;
-            public TestDisk.photorec_status_t status;
+            public photorec_status_t status;
             public long real_start_time;
             public string recup_dir;
             public uint dir_num;
