@@ -27,7 +27,7 @@ namespace RecoveRx
             int result = (int)e.Result;
             // A result of 1 shows only the green card image with no lock controls. A result of 2
             // or more leads to the drive count and status check below.
-            if (result == 1)
+            if (result == CARD_READER_IN)
             {
                 // Every full screen block sets each image, button and password control explicitly,
                 // because anything left unset keeps its state from an earlier scan. Invoke waits
@@ -74,7 +74,7 @@ namespace RecoveRx
                     return null;
                 }));
             }// If card is inserted
-            else if (result >= 2)
+            else if (result >= CARD_IN)
             {
                 // Counts every cardInfo entry that has a physical drive. Zero cards also takes the
                 // single-card branch below. That branch reads cardInfo[0], [1] and [2], so on this
@@ -93,7 +93,7 @@ namespace RecoveRx
                 if (present_SD <= 1)
                 {
                     // do something when SD card in Drive B (0) is error
-                    if (cardInfo[0].state == 2 || (cardInfo[0].physicalDrive != "" && cardInfo[0].physicalDrive != null))
+                    if (cardInfo[0].state == CARD_IN || (cardInfo[0].physicalDrive != "" && cardInfo[0].physicalDrive != null))
                     {
                         // Slot 0 in state 2, or slot 0 holding a drive, shows the error screen.
                         // The next check is not an else, so both blocks can run in turn, and the
@@ -138,7 +138,7 @@ namespace RecoveRx
                         }));
                     } 
                     // do something when the SD card inserted is not show in device management(error!), or E random Drive is present
-                    if (cardInfo[1].state == 2 || ((cardInfo[1].physicalDrive != "" && cardInfo[1].physicalDrive != null) || (cardInfo[2].state == 2 || (cardInfo[2].physicalDrive != "" && cardInfo[2].physicalDrive != null))))
+                    if (cardInfo[1].state == CARD_IN || ((cardInfo[1].physicalDrive != "" && cardInfo[1].physicalDrive != null) || (cardInfo[2].state == CARD_IN || (cardInfo[2].physicalDrive != "" && cardInfo[2].physicalDrive != null))))
                     {
                         // Only the green image is hidden here. The rest of the screen is set by
                         // the locked or unlocked block below. If GetSDCardStatus returns anything
@@ -152,10 +152,10 @@ namespace RecoveRx
                             return null;
                         }));
                         // when card have finish scanning,check the result of the card which is inserted
-                        int result1 = CardLock.GetSDCardStatus(ref cardInfo);
+                        int sdStatus = CardLock.GetSDCardStatus(ref cardInfo);
                         // Give the result to user and allow user decisions
                         // result can be 0-not lock not rdf8. 1-locked,2-unlocked,3-separate
-                        if (result1 == 1)// card has been locked
+                        if (sdStatus == CARD_LockOn)// card has been locked
                         {
                             // Locked: only the unlock button and a single password field are
                             // shown. Both buttons stay disabled, and nothing in this method
@@ -199,7 +199,7 @@ namespace RecoveRx
                                 return null;
                             }));
                         }
-                        else if (result1 == 2)// card has been unlocked
+                        else if (sdStatus == CARD_LockOff)// card has been unlocked
                         {
                             // Unlocked: the lock button is shown together with the password and
                             // confirm password fields. Both buttons stay disabled here as well.

@@ -47,16 +47,15 @@ namespace RecoveRx
             switch (msg)
             {
                 //WM_RECOVERY_FILE_CALLBACK
-                case 28673:
+                case WM_FILE_RECOVER:
                     // One message per recovered file. lParam carries the file path as an ANSI
                     // string.
                     CalculateRecoveryFiles(lParam);
                     break;
 
                 //WM_RECOVERY_PROGRESS_CALLBACK
-                case 28674:
-                    TestDisk.recovery_info result1 = new TestDisk.recovery_info();
-                    result1 = (TestDisk.recovery_info)Marshal.PtrToStructure(lParam, typeof(TestDisk.recovery_info));
+                case WM_RECOVERY_INFO:
+                    TestDisk.recovery_info progressInfo = (TestDisk.recovery_info)Marshal.PtrToStructure(lParam, typeof(TestDisk.recovery_info));
                     
                     // isFindBlockSize is raised by the update-info message and cleared by the
                     // first real progress message that follows it.
@@ -66,19 +65,18 @@ namespace RecoveRx
                     }
                     // Type 0 shows the sector offset and sector total. Type 1 shows the
                     // "preparing" text.
-                    UpdateRecoveryInfoUI(result1, 0);
+                    UpdateRecoveryInfoUI(progressInfo, 0);
                     break;
                     
                 //WM_UPDATE_INFO_CALLBACK
-                case 28676:
-                    TestDisk.recovery_info result3 = new TestDisk.recovery_info();
-                    result3 = (TestDisk.recovery_info)Marshal.PtrToStructure(lParam, typeof(TestDisk.recovery_info));
+                case WM_FIND_BLOCKSIZE:
+                    TestDisk.recovery_info blockSizeInfo = (TestDisk.recovery_info)Marshal.PtrToStructure(lParam, typeof(TestDisk.recovery_info));
                     isFindBlockSize = true;
-                    UpdateRecoveryInfoUI(result3, 1);
+                    UpdateRecoveryInfoUI(blockSizeInfo, 1);
                     break;
 
                 //WM_RECOVERY_END_CALLBACK
-                case 28675:
+                case WM_FINISH:
                     // If the end message arrives while Step2 is still visible, only the controls
                     // are reset and a "start" snapshot of the save folder is taken. Otherwise the
                     // result page (Step4) is shown with the per-category totals.
@@ -113,7 +111,7 @@ namespace RecoveRx
                         Step4_Grid.Visibility = Visibility.Visible;
                     }
                     break;
-                case 537:
+                case WM_DEVICECHANGE:
                     {
                         break;
                     }
@@ -254,29 +252,29 @@ namespace RecoveRx
             // The volume is opened as "\\.\X:", so reads and writes go to the raw volume rather
             // than through files.
             string filePath = @"\\.\" + path.Substring(0, 1) + ":";
-            IntPtr driveHwnd = DiskBench.CreateFile(filePath, DiskBench.EFileAccess.GenericRead | DiskBench.EFileAccess.GenericWrite, DiskBench.EFileShare.Read | DiskBench.EFileShare.Write, IntPtr.Zero, DiskBench.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+            IntPtr driveHandle = DiskBench.CreateFile(filePath, DiskBench.EFileAccess.GenericRead | DiskBench.EFileAccess.GenericWrite, DiskBench.EFileShare.Read | DiskBench.EFileShare.Write, IntPtr.Zero, DiskBench.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
             // A failed open gives INVALID_HANDLE_VALUE (-1).
-            if (driveHwnd == IntPtr.Zero || driveHwnd == new IntPtr(-1))
+            if (driveHandle == IntPtr.Zero || driveHandle == new IntPtr(-1))
             {               
                 return false;
             }
 
             DiskBench.DISK_GEOMETRY pdg = new DiskBench.DISK_GEOMETRY();
-            IntPtr pdgHwnd = Marshal.AllocHGlobal(Marshal.SizeOf(pdg));
-            Marshal.StructureToPtr(pdg, pdgHwnd, false);
+            IntPtr geometryBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(pdg));
+            Marshal.StructureToPtr(pdg, geometryBuffer, false);
 
             int o;
-            bool GeomOk = DiskBench.DeviceIoControl(driveHwnd, DiskBench.IOCTL_DISK_GET_DRIVE_GEOMETRY, IntPtr.Zero, 0, pdgHwnd, Marshal.SizeOf(pdg), out o, IntPtr.Zero);
+            bool GeomOk = DiskBench.DeviceIoControl(driveHandle, DiskBench.IOCTL_DISK_GET_DRIVE_GEOMETRY, IntPtr.Zero, 0, geometryBuffer, Marshal.SizeOf(pdg), out o, IntPtr.Zero);
 
             if (!GeomOk)
             {              
-                Marshal.FreeHGlobal(pdgHwnd);
-                DiskBench.CloseHandle(driveHwnd);
+                Marshal.FreeHGlobal(geometryBuffer);
+                DiskBench.CloseHandle(driveHandle);
                 return false;
             }
-            pdg = (DiskBench.DISK_GEOMETRY)Marshal.PtrToStructure(pdgHwnd, typeof(DiskBench.DISK_GEOMETRY));
-            Marshal.FreeHGlobal(pdgHwnd);
+            pdg = (DiskBench.DISK_GEOMETRY)Marshal.PtrToStructure(geometryBuffer, typeof(DiskBench.DISK_GEOMETRY));
+            Marshal.FreeHGlobal(geometryBuffer);
             uint pagesize = 0;
             uint totalsize = 0;
             
@@ -310,16 +308,15 @@ namespace RecoveRx
    
             // On a write-protected card the handle is closed and false is returned before anything
             // is written.
-            if (CFormatatDLL.CheckIsWriteProtect(driveHwnd))
+            if (CFormatatDLL.CheckIsWriteProtect(driveHandle))
             {
-                DiskBench.CloseHandle(driveHwnd);
+                DiskBench.CloseHandle(driveHandle);
                 return false;
             }
 
             DiskBench.LARGE_INTEGER li = new DiskBench.LARGE_INTEGER();
             li.HighPart = 0;
-            byte[] buf1;
-            buf1 = new byte[pagesize];
+            byte[] buf1 = new byte[pagesize];
             uint zeroer = 512, dwRange = 0, bytesToWrite = 0, bytesWritten = 0;
             int retVal;
             uint i;
@@ -340,7 +337,7 @@ namespace RecoveRx
 
                 // The volume stays locked for the whole write loop and is unlocked after the last
                 // pass.
-                DiskBench.DeviceIoControl(driveHwnd, DiskBench.FSCTL_LOCK_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, out retVal, IntPtr.Zero);
+                DiskBench.DeviceIoControl(driveHandle, DiskBench.FSCTL_LOCK_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, out retVal, IntPtr.Zero);
                 previousTime = DateTime.Now;
                 
                 for (i = 0; i <= dwRange; i++)
@@ -353,21 +350,21 @@ namespace RecoveRx
                         }
 
                         // The offset is taken as a long, so steps past 4 GiB do not wrap.
-                        DiskBench.SetFilePointerEx(driveHwnd, (long)i * totalsize, IntPtr.Zero, 0);
-                        DiskBench.WriteFile(driveHwnd, buf1, pagesize, out bytesWritten, IntPtr.Zero);
+                        DiskBench.SetFilePointerEx(driveHandle, (long)i * totalsize, IntPtr.Zero, 0);
+                        DiskBench.WriteFile(driveHandle, buf1, pagesize, out bytesWritten, IntPtr.Zero);
 
                     }
                     else
                     {
-                        DiskBench.SetFilePointerEx(driveHwnd, (long)i * totalsize, IntPtr.Zero, 0);
+                        DiskBench.SetFilePointerEx(driveHandle, (long)i * totalsize, IntPtr.Zero, 0);
                         // Despite its name, bytesToWrite is a count of 512-byte sectors left after
                         // the last whole step, and each one is written separately.
                         bytesToWrite = (uint)(diskSize % totalsize / pdg.BytesPerSector);
 
                         for (uint j = 0; j < bytesToWrite; j++)
                         {
-                            DiskBench.SetFilePointerEx(driveHwnd, (long)i * totalsize + j * zeroer, IntPtr.Zero, 0);
-                            DiskBench.WriteFile(driveHwnd, buf1, zeroer, out bytesWritten, IntPtr.Zero);
+                            DiskBench.SetFilePointerEx(driveHandle, (long)i * totalsize + j * zeroer, IntPtr.Zero, 0);
+                            DiskBench.WriteFile(driveHandle, buf1, zeroer, out bytesWritten, IntPtr.Zero);
                         }
                     }
 
@@ -389,16 +386,16 @@ namespace RecoveRx
                         FormatWorker.ReportProgress(((int)i));
                     }
                 }
-                DiskBench.DeviceIoControl(driveHwnd, DiskBench.FSCTL_UNLOCK_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, out retVal, IntPtr.Zero);
+                DiskBench.DeviceIoControl(driveHandle, DiskBench.FSCTL_UNLOCK_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, out retVal, IntPtr.Zero);
             }
-            DiskBench.CloseHandle(driveHwnd);
+            DiskBench.CloseHandle(driveHandle);
 
-            char driveNumber = path.ToCharArray()[0];
-            // formatCardType is 1 for CF, 0 for SD and 2 for MMC. Any other value falls through to
+            char driveLetter = path.ToCharArray()[0];
+            // formatCardType is CF_CARD, SD_CARD or MMC_CARD. Any other value falls through to
             // return false.
-            if (this.formatCardType == 1) //CF select
+            if (this.formatCardType == CF_CARD) //CF select
             {            
-                if(CFormatatDLL.Format_CF(driveNumber, diskLabel) > 0)
+                if(CFormatatDLL.Format_CF(driveLetter, diskLabel) > 0)
                 {
                     return true;
                 }
@@ -407,11 +404,11 @@ namespace RecoveRx
                     return false;
                 }
             }
-            else if (this.formatCardType == 0) //SD select
+            else if (this.formatCardType == SD_CARD) //SD select
             {
                 if (isEXFAT)
                 {
-                    if(CFormatatDLL.Format_ExtFAT(driveNumber, diskLabel) > 0)
+                    if(CFormatatDLL.Format_ExtFAT(driveLetter, diskLabel) > 0)
                     {
                         return true;
                     }
@@ -422,7 +419,7 @@ namespace RecoveRx
                 }
                 else if (isFAT32)
                 {
-                    if(CFormatatDLL.Format_FAT32(driveNumber, diskLabel) > 0)
+                    if(CFormatatDLL.Format_FAT32(driveLetter, diskLabel) > 0)
                     {
                         return true;
                     }
@@ -434,7 +431,7 @@ namespace RecoveRx
                 }
                 else
                 {
-                    if(CFormatatDLL.Format_SD(driveNumber, diskLabel) > 0)
+                    if(CFormatatDLL.Format_SD(driveLetter, diskLabel) > 0)
                     {
                         return true;
                     }
@@ -444,12 +441,12 @@ namespace RecoveRx
                     }
                 }
             }
-            else if (this.formatCardType == 2) //MMC select
+            else if (this.formatCardType == MMC_CARD) //MMC select
             {
                 // MMC never takes the exFAT path. Large MMC cards use FAT32.
                 if (isFAT32)
                 {
-                    if(CFormatatDLL.Format_FAT32(driveNumber, diskLabel) > 0)
+                    if(CFormatatDLL.Format_FAT32(driveLetter, diskLabel) > 0)
                     {
                         return true;
                     }
@@ -461,7 +458,7 @@ namespace RecoveRx
                 }
                 else
                 {
-                    if(CFormatatDLL.Format_MMC(driveNumber, diskLabel) > 0)
+                    if(CFormatatDLL.Format_MMC(driveLetter, diskLabel) > 0)
                     {
                         return true;
                     }
@@ -605,35 +602,35 @@ namespace RecoveRx
             Language language = new Language();
             try
             {
-                ManagementObjectSearcher q1 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_DiskDriveToDiskPartition");
-                ManagementObjectSearcher q2 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_LogicalDiskToPartition");
-                ManagementObjectCollection collection1 = q1.Get();
-                ManagementObjectCollection collection2 = q2.Get();
+                ManagementObjectSearcher diskToPartition = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_DiskDriveToDiskPartition");
+                ManagementObjectSearcher logicalDiskToPartition = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_LogicalDiskToPartition");
+                ManagementObjectCollection diskPartitionLinks = diskToPartition.Get();
+                ManagementObjectCollection logicalDiskLinks = logicalDiskToPartition.Get();
 
-                foreach (ManagementObject o1 in collection1)
+                foreach (ManagementObject diskLink in diskPartitionLinks)
                 {
-                    string Antecedent = o1["Antecedent"].ToString();
-                    string Dependent = (o1["Dependent"] != null) ? o1["Dependent"].ToString() : "null";
+                    string disk = diskLink["Antecedent"].ToString();
+                    string partition = (diskLink["Dependent"] != null) ? diskLink["Dependent"].ToString() : "null";
 
-                    int intCommaLocation1 = Antecedent.IndexOf("PHYSICALDRIVE");
+                    int driveIndex = disk.IndexOf("PHYSICALDRIVE");
 
                     // The comparison length subtracts 1 to leave out the closing quote of the
                     // Antecedent path.
-                    if (DeviceID.Substring(4) == Antecedent.Substring(intCommaLocation1, Antecedent.Length - intCommaLocation1 - 1))
+                    if (DeviceID.Substring(4) == disk.Substring(driveIndex, disk.Length - driveIndex - 1))
                     {
-                        foreach (ManagementObject o2 in collection2)
+                        foreach (ManagementObject logicalLink in logicalDiskLinks)
                         {
-                            string Antecedent2 = (o2["Antecedent"] != null) ? o2["Antecedent"].ToString() : "No Detect";
+                            string linkedPartition = (logicalLink["Antecedent"] != null) ? logicalLink["Antecedent"].ToString() : "No Detect";
 
-                            if (Dependent == Antecedent2)
+                            if (partition == linkedPartition)
                             {
-                                int intCommaLocation2 = o2["Dependent"].ToString().IndexOf("DeviceID=");
+                                int deviceIdIndex = logicalLink["Dependent"].ToString().IndexOf("DeviceID=");
 
-                                if (intCommaLocation2 > 0)
+                                if (deviceIdIndex > 0)
                                 {
                                     // Skips the 10 characters of DeviceID=" and the closing quote,
                                     // leaving for example "E:".
-                                    string strVolumeName = o2["Dependent"].ToString().Substring(intCommaLocation2 + 10, o2["Dependent"].ToString().Length - intCommaLocation2 - 11);
+                                    string strVolumeName = logicalLink["Dependent"].ToString().Substring(deviceIdIndex + 10, logicalLink["Dependent"].ToString().Length - deviceIdIndex - 11);
                                     return strVolumeName;
                                 }
                                 else
@@ -641,7 +638,7 @@ namespace RecoveRx
                                     return "";
                                 }
                             }
-                            else if (Antecedent2 == "No Detect")
+                            else if (linkedPartition == "No Detect")
                             {
                                 MessageBox.Show(language.For_reinsert + DeviceID);
                             }
@@ -747,12 +744,9 @@ namespace RecoveRx
             if (list_part == IntPtr.Zero)
                 return;
 
-            TestDisk.list_part_t listPartTemp = new TestDisk.list_part_t();
-                        
-            listPartTemp = (TestDisk.list_part_t)Marshal.PtrToStructure(list_part, typeof(TestDisk.list_part_t));
+            TestDisk.list_part_t listPartTemp = (TestDisk.list_part_t)Marshal.PtrToStructure(list_part, typeof(TestDisk.list_part_t));
 
-            TestDisk.partition_t partitionTemp = new TestDisk.partition_t();
-            partitionTemp = (TestDisk.partition_t)Marshal.PtrToStructure(listPartTemp.part, typeof(TestDisk.partition_t));
+            TestDisk.partition_t partitionTemp = (TestDisk.partition_t)Marshal.PtrToStructure(listPartTemp.part, typeof(TestDisk.partition_t));
             PartitionList.Add(partitionTemp);
             
             while (listPartTemp.next != IntPtr.Zero)
@@ -912,22 +906,22 @@ namespace RecoveRx
 
         private string GetVolumnName(int diskIndex, int partitionIndex)
         {
-            ManagementObjectSearcher q2 = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_LogicalDiskToPartition");
-            ManagementObjectCollection collection2 = q2.Get();
+            ManagementObjectSearcher logicalDiskToPartition = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_LogicalDiskToPartition");
+            ManagementObjectCollection logicalDiskLinks = logicalDiskToPartition.Get();
 
-            foreach (ManagementObject o2 in collection2)
+            foreach (ManagementObject logicalLink in logicalDiskLinks)
             {
-                string Antecedent2 = o2["Antecedent"].ToString();
+                string partition = logicalLink["Antecedent"].ToString();
 
                 // Matches WMI text such as "Disk #1, Partition #0". Note that "Disk #1" is also
                 // contained in "Disk #10".
-                if (Antecedent2.Contains("Disk #"+diskIndex.ToString()) && Antecedent2.Contains("Partition #"+partitionIndex.ToString()))
+                if (partition.Contains("Disk #"+diskIndex.ToString()) && partition.Contains("Partition #"+partitionIndex.ToString()))
                 {
-                    string temp = o2["Dependent"].ToString();
+                    string dependent = logicalLink["Dependent"].ToString();
 
                         // Dependent ends with the drive letter followed by a quote, so the two
                         // characters before the last one give, for example, "E:".
-                        string driveLetter = temp.Substring(temp.Length - 3, 2);
+                        string driveLetter = dependent.Substring(dependent.Length - 3, 2);
 
                         DriveInfo di = new DriveInfo(driveLetter);
                         try

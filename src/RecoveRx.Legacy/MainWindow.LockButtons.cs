@@ -41,15 +41,15 @@ namespace RecoveRx
                 // handler goes straight to clearing the fields. cardInfo needs at least two
                 // entries to get past here, and three when entry 1 does not count as present.
                 // Otherwise the indexing throws before any screen change.
-                if (!(cardInfo[0].state == 2 || (cardInfo[0].physicalDrive != "" && cardInfo[0].physicalDrive != null)))
+                if (!(cardInfo[0].state == CARD_IN || (cardInfo[0].physicalDrive != "" && cardInfo[0].physicalDrive != null)))
                 {
                     // Entry 1 is tested before entry 2. When entry 1 counts as present, entry 2 is
                     // never read.
-                    if (cardInfo[1].state == 2 || (cardInfo[1].physicalDrive != "" && cardInfo[1].physicalDrive != null))
+                    if (cardInfo[1].state == CARD_IN || (cardInfo[1].physicalDrive != "" && cardInfo[1].physicalDrive != null))
                     {
                         // Only a result of exactly 2 gives the unlocked screen. Any other value,
                         // including negatives and 0, shows the error screen.
-                        if (checkResult == 2)
+                        if (checkResult == CARD_LockOff)
                         {
                             // Invoke waits for each delegate to finish before returning, so these
                             // updates apply in the order written. Each delegate returns null
@@ -277,12 +277,12 @@ namespace RecoveRx
                             }), null);
                         }
                     }
-                    else if (cardInfo[2].state == 2 || (cardInfo[2].physicalDrive != "" && cardInfo[2].physicalDrive != null))
+                    else if (cardInfo[2].state == CARD_IN || (cardInfo[2].physicalDrive != "" && cardInfo[2].physicalDrive != null))
                     {
                         // This is the same pair of screens as for entry 1, with the same element
                         // order and values. The two branches differ only in which entry passed the
                         // check, so a change to one branch needs the same change in the other.
-                        if (checkResult == 2)
+                        if (checkResult == CARD_LockOff)
                         {
                             Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new DispatcherOperationCallback(delegate
                             {

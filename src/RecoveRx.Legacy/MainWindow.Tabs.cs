@@ -37,9 +37,9 @@ namespace RecoveRx
             if (((TabControl)sender).SelectedItem == FormatTabItem)
             {
                 // Only one refresh timer runs at a time. The format tab uses diskLabelTimer, the
-                // card lock tab uses dispatcherTimer, and the recover tab stops both.
-                if (dispatcherTimer.IsEnabled)
-                    dispatcherTimer.Stop();
+                // card lock tab uses passwordCheckTimer, and the recover tab stops both.
+                if (passwordCheckTimer.IsEnabled)
+                    passwordCheckTimer.Stop();
 
                 if (!diskLabelTimer.IsEnabled)
                     diskLabelTimer.Start();
@@ -93,16 +93,16 @@ namespace RecoveRx
                     CardLock_Scan_Worker.RunWorkerAsync();
                     if (diskLabelTimer.IsEnabled)
                         diskLabelTimer.Stop();
-                    if (!dispatcherTimer.IsEnabled)
-                        dispatcherTimer.Start();
+                    if (!passwordCheckTimer.IsEnabled)
+                        passwordCheckTimer.Start();
                 }
                 }
             else if (((TabControl)sender).SelectedItem == RecoverTabItem)
             {
                 if (diskLabelTimer.IsEnabled)
                     diskLabelTimer.Stop();
-                if (dispatcherTimer.IsEnabled)
-                    dispatcherTimer.Stop();
+                if (passwordCheckTimer.IsEnabled)
+                    passwordCheckTimer.Stop();
 
                 //next to scan info
                 if (!Recovery_Scan_Worker.IsBusy)
@@ -114,7 +114,7 @@ namespace RecoveRx
             // Only the top-level tab control updates the stored tab index, not nested tab controls
             // whose events reach this handler.
             if (((TabControl)sender) == tabControl)
-                TabIndex = tabControl.SelectedIndex;
+                selectedTabIndex = tabControl.SelectedIndex;
 
         }
         #endregion
@@ -687,13 +687,13 @@ namespace RecoveRx
                 isOptimizedFormat = false;
             // If no card type is checked, formatCardType keeps its earlier value.
             if (SDRadioButton.IsChecked == true)
-                formatCardType = 0;
+                formatCardType = SD_CARD;
             else
                 if (CFRadioButton.IsChecked == true)
-                    formatCardType = 1;
+                    formatCardType = CF_CARD;
                 else
                     if (MMCRadioButton.IsChecked == true)
-                    formatCardType = 2;
+                    formatCardType = MMC_CARD;
            
             // The UI is switched to its formatting state before the worker starts, and the worker
             // receives the drive text and the label.

@@ -62,7 +62,7 @@ namespace RecoveRx
         private Dictionary<string, int> RecoveryFiles = new Dictionary<string, int>();
         private int recoveryStep; //Step mangement
         private int formatCardType;
-        private int TabIndex;
+        private int selectedTabIndex;
         private bool isOptimizedFormat;
         private bool isCompleteFormat;
         private bool isFindBlockSize;
@@ -80,7 +80,7 @@ namespace RecoveRx
         private CardLock.CardInfo[] cardInfo = new CardLock.CardInfo[3];
         private string PW = "";
         private string ComPW = "";
-        private DispatcherTimer dispatcherTimer = new DispatcherTimer();
+        private DispatcherTimer passwordCheckTimer = new DispatcherTimer();
         private DispatcherTimer diskLabelTimer = new DispatcherTimer();
 
         private Grid[] recovery_step_grid;
@@ -95,7 +95,7 @@ namespace RecoveRx
             DiskList = new List<TestDisk.disk_t>();
             PartitionList = new List<TestDisk.partition_t>();
             ScanProcess();
-            CreateRecovedFolder();
+            CreateRecoveredFolder();
             // -1 means no disk entry is expanded in the list.
             expandIndex = -1;
             recoveryStep = 0;
@@ -120,9 +120,9 @@ namespace RecoveRx
             CardLock_Scan_Worker.WorkerSupportsCancellation = true;
             Recovery_Scan_Worker.DoWork += new DoWorkEventHandler(Recovery_Scan_Worker_DoWork);
             Recovery_Scan_Worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Recovery_Scan_Worker_RunWorkerCompleted);
-            dispatcherTimer.Tick += new EventHandler(passwordCheckTimer_Tick);
+            passwordCheckTimer.Tick += new EventHandler(passwordCheckTimer_Tick);
             // Interval is 0 hours, 0 minutes, 1 second.
-            dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
+            passwordCheckTimer.Interval = new TimeSpan(0, 0, 1);
             diskLabelTimer.Tick += new EventHandler(CheckDiskLabelTimer_Tick);
             diskLabelTimer.Interval = new TimeSpan(0, 0, 1);
             wmiEvent = new ManagementEventWatcher();
@@ -197,7 +197,7 @@ namespace RecoveRx
             }
         }
 
-        private void CreateRecovedFolder()
+        private void CreateRecoveredFolder()
         {
             // Windows paths are case-insensitive, so "C:" and "c:" name the same folder.
             // CreateDirectory also does nothing if the folder already exists.
@@ -216,7 +216,7 @@ namespace RecoveRx
                 // Only the tab that is showing rescans. If its scan is still running, the device
                 // event is dropped rather than queued, so a card inserted mid-scan shows up only
                 // on the next event.
-                if (!CardLock_Scan_Worker.IsBusy && TabIndex == 2)
+                if (!CardLock_Scan_Worker.IsBusy && selectedTabIndex == 2)
                 {
                     CardLock_Scan_Worker.RunWorkerAsync();
                     // The two 1-second timers are kept apart per tab. The lock tab runs only the
@@ -226,31 +226,31 @@ namespace RecoveRx
                     { 
                         diskLabelTimer.Stop();
                     }
-                    if (!dispatcherTimer.IsEnabled)
+                    if (!passwordCheckTimer.IsEnabled)
                     {
-                        dispatcherTimer.Start();
+                        passwordCheckTimer.Start();
                     }
                 }
-                if (!Recovery_Scan_Worker.IsBusy && TabIndex == 0)
+                if (!Recovery_Scan_Worker.IsBusy && selectedTabIndex == 0)
                 {
                     if (diskLabelTimer.IsEnabled)
                     {
                         diskLabelTimer.Stop();
                     }
-                    if (dispatcherTimer.IsEnabled)
+                    if (passwordCheckTimer.IsEnabled)
                     {
-                        dispatcherTimer.Stop();
+                        passwordCheckTimer.Stop();
                     }
                     // RunWorkerAsync is started from the WMI thread, which has no WPF
                     // synchronization context. RunWorkerCompleted is therefore not guaranteed to
                     // run on the UI thread.
                     Recovery_Scan_Worker.RunWorkerAsync();
                 }
-                if (!FormatWorker.IsBusy && TabIndex == 1)
+                if (!FormatWorker.IsBusy && selectedTabIndex == 1)
                 {
-                    if (dispatcherTimer.IsEnabled)
+                    if (passwordCheckTimer.IsEnabled)
                     {
-                        dispatcherTimer.Stop();
+                        passwordCheckTimer.Stop();
                     }
                     if (!diskLabelTimer.IsEnabled)
                     {
@@ -377,10 +377,9 @@ namespace RecoveRx
 
         private void FormatWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            string[] str = new string[2];
             // The argument must be a string array with at least two elements. The first two are
             // passed to FormatMain, and any others are ignored.
-            str = (string[])e.Argument;
+            string[] str = (string[])e.Argument;
             e.Result = FormatMain(str[0], str[1]);
         }
 
