@@ -42,10 +42,10 @@ namespace RecoveRx
                 DiskBench.CloseHandle(hDevice);
                 return true;
             }
-            Byte[] UM = new Byte[512];
+            Byte[] buffer = new Byte[512];
 
             DiskBench.SetFilePointerEx(hDevice, 0, IntPtr.Zero, 0);
-            DiskBench.WriteFile(hDevice, UM, 512, out written, IntPtr.Zero);
+            DiskBench.WriteFile(hDevice, buffer, 512, out written, IntPtr.Zero);
             if (written == 512)
             {
                 return false;

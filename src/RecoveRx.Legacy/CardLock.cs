@@ -57,17 +57,17 @@ namespace RecoveRx
 
             foreach (ManagementObject queryObj in searcher.Get())
             {
-                String tmpPhys = queryObj["DeviceID"].ToString();
-                String tmpPnp = queryObj["PNPDeviceID"].ToString();
+                String physicalDrive = queryObj["DeviceID"].ToString();
+                String pnpDeviceId = queryObj["PNPDeviceID"].ToString();
                 // A reader is recognised by the revision field of its PNP ID, for example
                 // "REV_TS25\..." gives the prefix "TS" and version 25, which falls within 20..30.
-                int index = tmpPnp.IndexOf("REV_", 0);
+                int index = pnpDeviceId.IndexOf("REV_", 0);
                 if (index > 0)
                 {
                     // If no backslash follows REV_, Substring throws and the empty catch skips
                     // this drive without stopping enumeration.
-                    int dotIndex = tmpPnp.IndexOf( "\\", index);
-                    String firmVer = tmpPnp.Substring(index+4, dotIndex-index-4);
+                    int dotIndex = pnpDeviceId.IndexOf( "\\", index);
+                    String firmVer = pnpDeviceId.Substring(index+4, dotIndex-index-4);
                     int ver = 0;
                     try
                     {
@@ -82,16 +82,16 @@ namespace RecoveRx
                             {
                                 // The CF probe opens the drive and sends a command, so detection
                                 // touches each matching drive.
-                                if (IsCFCard(tmpPhys))
+                                if (IsCFCard(physicalDrive))
                                 {
-                                    cardInfo[0].physicalDrive = tmpPhys;
-                                    cardInfo[0].logicalDrive = GetLogicalDrive(tmpPhys);
+                                    cardInfo[0].physicalDrive = physicalDrive;
+                                    cardInfo[0].logicalDrive = GetLogicalDrive(physicalDrive);
                                     cardInfo[0].state = CARD_IN;
                                 }
                                 else
                                 {
-                                    cardInfo[csIndex].physicalDrive = tmpPhys;
-                                    cardInfo[csIndex].logicalDrive = GetLogicalDrive(tmpPhys);
+                                    cardInfo[csIndex].physicalDrive = physicalDrive;
+                                    cardInfo[csIndex].logicalDrive = GetLogicalDrive(physicalDrive);
                                     cardInfo[csIndex].state = CARD_IN;
                                     csIndex++;
                                 }
@@ -115,7 +115,7 @@ namespace RecoveRx
         /// </summary>
         public static int GetCFCardStatus(ref CardInfo[] cardInfo)
         {
-            Byte[] UM = new Byte[512];
+            Byte[] data = new Byte[512];
             Byte[] cdb = new Byte[16];
             Byte[] sense = new Byte[32];
             Byte[] id = new Byte[2];
@@ -126,20 +126,20 @@ namespace RecoveRx
             cdb[8] = 0xEC;
             cdb[11] = 0x01;
 
-            IntPtr disk1 = ATA.ATAClass.CreateFile((String)cardInfo[0].physicalDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
-                                         ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+            IntPtr disk = ATAClass.CreateFile(cardInfo[0].physicalDrive, ATAClass.EFileAccess.GenericRead | ATAClass.EFileAccess.GenericWrite,
+                                         ATAClass.EFileShare.Read | ATAClass.EFileShare.Write, IntPtr.Zero, ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-            ATA.ATAClass.SCSICommand(disk1, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
+            ATAClass.SCSICommand(disk, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
 
 
             // The status is read while the handle is still open; the handle is closed on both
             // paths before the data is examined.
-            if (Get_Ata_Status(disk1) == true)
+            if (Get_Ata_Status(disk) == true)
             {
-                ATA.ATAClass.CloseHandle(disk1);
+                ATAClass.CloseHandle(disk);
 
-                id[0] = UM[256];
-                id[1] = UM[257];
+                id[0] = data[256];
+                id[1] = data[257];
 
                 // Bit 0 set means locking is supported, bit 1 means a password is set, and bit 2
                 // means the card is locked. A password that is set without the lock bit falls
@@ -168,7 +168,7 @@ namespace RecoveRx
             }
             else
             {
-                ATA.ATAClass.CloseHandle(disk1);
+                ATAClass.CloseHandle(disk);
             }
 
             return CARD_Leave;
@@ -180,7 +180,7 @@ namespace RecoveRx
         /// </summary>
         public static int GetSDCardStatus(ref CardInfo[] cardInfo)
         {
-            Byte[] UM = new Byte[512];
+            Byte[] data = new Byte[512];
             Byte[] cdb = new Byte[16];
             Byte[] sense = new Byte[32];
 
@@ -188,13 +188,13 @@ namespace RecoveRx
             cdb[1] = 0x13;
             cdb[11] = 0x01;
 
-            IntPtr disk1 = ATA.ATAClass.CreateFile((String)cardInfo[1].physicalDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
-                                         ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+            IntPtr disk = ATAClass.CreateFile(cardInfo[1].physicalDrive, ATAClass.EFileAccess.GenericRead | ATAClass.EFileAccess.GenericWrite,
+                                         ATAClass.EFileShare.Read | ATAClass.EFileShare.Write, IntPtr.Zero, ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-            ATA.ATAClass.SCSICommand(disk1, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
-            ATA.ATAClass.CloseHandle(disk1);
+            ATAClass.SCSICommand(disk, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
+            ATAClass.CloseHandle(disk);
 
-            if ((UM[1] & 0x02) == 0x02)
+            if ((data[1] & 0x02) == 0x02)
             {
                 cardInfo[1].lockState = CARD_LockOn;
                 return CARD_LockOn;
@@ -241,7 +241,7 @@ namespace RecoveRx
         {
             bool isCF = true;
 
-            Byte[] UM = new Byte[512];
+            Byte[] data = new Byte[512];
             Byte[] cdb = new Byte[16];
             Byte[] sense = new Byte[32];
 
@@ -251,12 +251,12 @@ namespace RecoveRx
             cdb[8] = 0xEC;
             cdb[11] = 0x01;
 
-            IntPtr disk = ATA.ATAClass.CreateFile((String)physicalDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
-                                        ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+            IntPtr disk = ATAClass.CreateFile(physicalDrive, ATAClass.EFileAccess.GenericRead | ATAClass.EFileAccess.GenericWrite,
+                                        ATAClass.EFileShare.Read | ATAClass.EFileShare.Write, IntPtr.Zero, ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
             // A drive that cannot be opened or does not answer is no CF card either.
-            isCF = ATA.ATAClass.SCSICommand(disk, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
-            ATA.ATAClass.CloseHandle(disk);
+            isCF = ATAClass.SCSICommand(disk, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_IN, ref sense);
+            ATAClass.CloseHandle(disk);
             foreach (Byte b in sense)
             {
                 if (b != 0x00)
@@ -264,13 +264,10 @@ namespace RecoveRx
                     isCF = false;
                 }
             }
-            if (isCF)
-                return true;
-
-            return false;
+            return isCF;
         }
         /// <summary>
-        /// Polls the status register in UM[7] every 2 seconds while bit 7 (busy) is set, with no
+        /// Polls the status register in data[7] every 2 seconds while bit 7 (busy) is set, with no
         /// upper limit on the number of tries. It fails when the device stops answering, and then
         /// if bit 0 (error) or bit 5 is set.
         /// </summary>
@@ -278,9 +275,9 @@ namespace RecoveRx
         {
 
             Byte[] cdb = new Byte[16];
-            Byte[] UM = new Byte[512];
+            Byte[] data = new Byte[512];
             Byte[] sense = new Byte[32];
-	        Byte icount = 1;
+	        Byte busy = 1;
 
 
 	        cdb[0] = 0xF9;
@@ -289,22 +286,22 @@ namespace RecoveRx
 	        cdb[8] = 0xAA;
 	        cdb[11] = 0x01;
 
-            while (icount > 0)
+            while (busy > 0)
             {
-                if (!ATA.ATAClass.SCSICommand(hDevice, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_IN, ref sense))
+                if (!ATAClass.SCSICommand(hDevice, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_IN, ref sense))
                     return false;
 
-                icount = (Byte)(UM[7] & 0x80);
-                if (icount > 0)
+                busy = (Byte)(data[7] & 0x80);
+                if (busy > 0)
                     Thread.Sleep(2000);
             }
 
-            if ((UM[7] & 0x01) > 0)  // Error return
+            if ((data[7] & 0x01) > 0)  // Error return
             {
                 return false;
             }
 
-            if ((UM[7] & 0x20) > 0)
+            if ((data[7] & 0x20) > 0)
             {
                 return false;
             }
@@ -326,7 +323,7 @@ namespace RecoveRx
             if ((cardInfo[0].physicalDrive != "") && (cardInfo[0].physicalDrive != null)) // CF Card
             {
                 Byte[] cdb = new Byte[16];
-                Byte[] UM = new Byte[512];
+                Byte[] data = new Byte[512];
                 // Send ATA Command
                 cdb[0] = 0xF9;
                 cdb[1] = 0x81;
@@ -335,13 +332,13 @@ namespace RecoveRx
                 cdb[11] = 0x01;
                 // The password starts at byte 2 of the 512-byte sector that is sent.
                 for (int i = 0; i < PWD.Length; i++)
-                    UM[2 + i] = pwd[i];
+                    data[2 + i] = pwd[i];
 
-                IntPtr disk1 = ATA.ATAClass.CreateFile((String)cardInfo[0].physicalDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
-                                         ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+                IntPtr disk = ATAClass.CreateFile(cardInfo[0].physicalDrive, ATAClass.EFileAccess.GenericRead | ATAClass.EFileAccess.GenericWrite,
+                                         ATAClass.EFileShare.Read | ATAClass.EFileShare.Write, IntPtr.Zero, ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-                ATA.ATAClass.SCSICommand(disk1, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
-                ATA.ATAClass.CloseHandle(disk1);
+                ATAClass.SCSICommand(disk, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
+                ATAClass.CloseHandle(disk);
 
                 Thread.Sleep(1000);
                 // This returns CARD_Unlock without checking the device status.
@@ -352,7 +349,7 @@ namespace RecoveRx
                 ((cardInfo[2].physicalDrive != "") && (cardInfo[2].physicalDrive != null)))
             {
                 Byte[] cdb = new Byte[16];
-                Byte[] UM = new Byte[512];
+                Byte[] data = new Byte[512];
                 string pDrive = "";
 
                 cdb[0] = 0xF5;
@@ -372,16 +369,16 @@ namespace RecoveRx
 
                 // Header byte 0 holds the command flags, and byte 1 holds the password length,
                 // followed by the password from byte 2.
-                UM[0] = 0x05;
-                UM[1] = (byte)PWD.Length;
+                data[0] = 0x05;
+                data[1] = (byte)PWD.Length;
                 for (int i = 0; i < PWD.Length; i++ )
-                    UM[2 + i] = pwd[i];
+                    data[2 + i] = pwd[i];
 
-                IntPtr disk1 = ATA.ATAClass.CreateFile((String)pDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
-                                         ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+                IntPtr disk = ATAClass.CreateFile(pDrive, ATAClass.EFileAccess.GenericRead | ATAClass.EFileAccess.GenericWrite,
+                                         ATAClass.EFileShare.Read | ATAClass.EFileShare.Write, IntPtr.Zero, ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-                ATA.ATAClass.SCSICommand(disk1, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
-                ATA.ATAClass.CloseHandle(disk1);
+                ATAClass.SCSICommand(disk, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
+                ATAClass.CloseHandle(disk);
 
                 Thread.Sleep(1000);
                 return CARD_LockOn;
@@ -397,7 +394,7 @@ namespace RecoveRx
         public static int SetPwdToResetDevice(ref CardInfo[] cardInfo, String PWD)
         {
             Byte[] cdb = new Byte[16];
-            Byte[] UM = new Byte[512];
+            Byte[] data = new Byte[512];
             Byte[] sense = new Byte[32];
             byte[] pwd = Encoding.Default.GetBytes(PWD);
 
@@ -410,18 +407,18 @@ namespace RecoveRx
                 cdb[8] = 0xF2;
                 cdb[11] = 0x01;
                 for (int i = 0; i < PWD.Length; i++)
-                    UM[2 + i] = pwd[i];
+                    data[2 + i] = pwd[i];
 
-                IntPtr disk1 = ATA.ATAClass.CreateFile((String)cardInfo[0].physicalDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
-                                         ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+                IntPtr disk = ATAClass.CreateFile(cardInfo[0].physicalDrive, ATAClass.EFileAccess.GenericRead | ATAClass.EFileAccess.GenericWrite,
+                                         ATAClass.EFileShare.Read | ATAClass.EFileShare.Write, IntPtr.Zero, ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-                ATA.ATAClass.SCSICommand(disk1, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
+                ATAClass.SCSICommand(disk, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
                 // The device is given a second before polling status, and the unlock must succeed
                 // before the disable command is sent.
                 Thread.Sleep(1000);
-                if (!Get_Ata_Status(disk1))
+                if (!Get_Ata_Status(disk))
                 {
-                    ATA.ATAClass.CloseHandle(disk1);
+                    ATAClass.CloseHandle(disk);
                     return CARD_LockOffErr;
                 }
 
@@ -434,19 +431,18 @@ namespace RecoveRx
                 cdb1[8] = 0xF6;
                 cdb1[11] = 0x01;
 
-                // UM still holds the password from the unlock step, so it is sent again with the
+                // data still holds the password from the unlock step, so it is sent again with the
                 // disable command.
-                ATA.ATAClass.SCSICommand(disk1, 16, cdb1, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
-                if (Get_Ata_Status(disk1) == true)
+                ATAClass.SCSICommand(disk, 16, cdb1, 512, ref data, ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
+                if (Get_Ata_Status(disk) == true)
                 {
-                    ATA.ATAClass.CloseHandle(disk1);
+                    ATAClass.CloseHandle(disk);
                     // The return value is the state read back from the card, not a fixed code.
-                    int result = GetCFCardStatus(ref cardInfo);
-                    return result;
+                    return GetCFCardStatus(ref cardInfo);
                 }
                 else
                 {
-                    ATA.ATAClass.CloseHandle(disk1);
+                    ATAClass.CloseHandle(disk);
                     return CARD_LockOffErr;
                 }
 
@@ -470,20 +466,19 @@ namespace RecoveRx
                     }
                 }
 
-                // UM is newly zeroed here, so this sets byte 0 to exactly 0x02.
-                UM[0] = (byte)(UM[0] | 0x02);
-                UM[1] = (byte)PWD.Length;
+                // data is newly zeroed here, so this sets byte 0 to exactly 0x02.
+                data[0] = (byte)(data[0] | 0x02);
+                data[1] = (byte)PWD.Length;
                 for (int i = 0; i < PWD.Length; i++)
-                    UM[2 + i] = pwd[i];
+                    data[2 + i] = pwd[i];
 
-                IntPtr disk1 = ATA.ATAClass.CreateFile((String)pDrive, ATA.ATAClass.EFileAccess.GenericRead | ATA.ATAClass.EFileAccess.GenericWrite,
-                                         ATA.ATAClass.EFileShare.Read | ATA.ATAClass.EFileShare.Write, IntPtr.Zero, ATA.ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
+                IntPtr disk = ATAClass.CreateFile(pDrive, ATAClass.EFileAccess.GenericRead | ATAClass.EFileAccess.GenericWrite,
+                                         ATAClass.EFileShare.Read | ATAClass.EFileShare.Write, IntPtr.Zero, ATAClass.ECreationDisposition.OpenExisting, 0, IntPtr.Zero);
 
-                ATA.ATAClass.SCSICommand(disk1, 16, cdb, 512, ref UM, ATA.ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
-                ATA.ATAClass.CloseHandle(disk1);
+                ATAClass.SCSICommand(disk, 16, cdb, 512, ref data, ATAClass.SCSI_IOCTL_DATA_OUT, ref sense);
+                ATAClass.CloseHandle(disk);
                 // GetSDCardStatus reads slot 1 only, whichever slot pDrive came from.
-                int result = GetSDCardStatus(ref cardInfo);
-                return result;
+                return GetSDCardStatus(ref cardInfo);
             }
 
             return CARD_LockOnErr;

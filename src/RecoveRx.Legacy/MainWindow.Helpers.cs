@@ -264,8 +264,8 @@ namespace RecoveRx
             IntPtr geometryBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(pdg));
             Marshal.StructureToPtr(pdg, geometryBuffer, false);
 
-            int o;
-            bool GeomOk = DiskBench.DeviceIoControl(driveHandle, DiskBench.IOCTL_DISK_GET_DRIVE_GEOMETRY, IntPtr.Zero, 0, geometryBuffer, Marshal.SizeOf(pdg), out o, IntPtr.Zero);
+            int bytesReturned;
+            bool GeomOk = DiskBench.DeviceIoControl(driveHandle, DiskBench.IOCTL_DISK_GET_DRIVE_GEOMETRY, IntPtr.Zero, 0, geometryBuffer, Marshal.SizeOf(pdg), out bytesReturned, IntPtr.Zero);
 
             if (!GeomOk)
             {              
@@ -282,18 +282,18 @@ namespace RecoveRx
             {
                 // In optimized mode, 8 KiB of zeros is written at the start of each 512 KiB step.
                 // In complete mode, the whole 512 KiB of each step is written.
-                pagesize = (uint)8 * 1024;
-                totalsize = (uint)1 * 1024 * 1024 / 2;
+                pagesize = 8 * 1024;
+                totalsize = 1024 * 1024 / 2;
             }
             else if (this.isCompleteFormat)
             {
-                pagesize = (uint)1 * 1024 * 1024 / 2;
-                totalsize = (uint)1 * 1024 * 1024 / 2;
+                pagesize = 1024 * 1024 / 2;
+                totalsize = 1024 * 1024 / 2;
             }
 
             // Size is taken from the drive geometry, with Cylinders and TracksPerCylinder each
             // counted one higher. For example, (999+1)*(254+1)*63*512 = 8,225,280,000 bytes.
-            ulong diskSize = (ulong)(pdg.Cylinders + 1) * (ulong)(pdg.TracksPerCylinder + 1) * (ulong)pdg.SectorsPerTrack * (ulong)pdg.BytesPerSector;
+            ulong diskSize = (pdg.Cylinders + 1) * (pdg.TracksPerCylinder + 1) * pdg.SectorsPerTrack * pdg.BytesPerSector;
             // Thresholds are in MiB. Above 32896 the exFAT format is used, above 2088 FAT32 is
             // used, and otherwise the plain card format.
             if (diskSize / 1024 / 1024 > 32896)
@@ -317,7 +317,7 @@ namespace RecoveRx
             DiskBench.LARGE_INTEGER li = new DiskBench.LARGE_INTEGER();
             li.HighPart = 0;
             byte[] buf1 = new byte[pagesize];
-            uint zeroer = 512, dwRange = 0, bytesToWrite = 0, bytesWritten = 0;
+            uint sectorSize = 512, dwRange = 0, bytesToWrite = 0, bytesWritten = 0;
             int retVal;
             uint i;
 
@@ -344,7 +344,7 @@ namespace RecoveRx
                 {
                     if (i < dwRange)
                     {
-                        if ((i * totalsize) == (uint)524288 && i != 1)
+                        if ((i * totalsize) == 524288 && i != 1)
                         {
                             li.HighPart++;
                         }
@@ -363,8 +363,8 @@ namespace RecoveRx
 
                         for (uint j = 0; j < bytesToWrite; j++)
                         {
-                            DiskBench.SetFilePointerEx(driveHandle, (long)i * totalsize + j * zeroer, IntPtr.Zero, 0);
-                            DiskBench.WriteFile(driveHandle, buf1, zeroer, out bytesWritten, IntPtr.Zero);
+                            DiskBench.SetFilePointerEx(driveHandle, (long)i * totalsize + j * sectorSize, IntPtr.Zero, 0);
+                            DiskBench.WriteFile(driveHandle, buf1, sectorSize, out bytesWritten, IntPtr.Zero);
                         }
                     }
 
@@ -375,7 +375,7 @@ namespace RecoveRx
                         // time is seconds per step, averaged over the last 100 steps. For example,
                         // 50 s for 100 steps gives 0.5 s per step, so 1000 steps left shows
                         // 00:08:20.
-                        double time = (double)(currTime - previousTime).TotalMilliseconds / (double)1000 / 100;
+                        double time = (currTime - previousTime).TotalMilliseconds / 1000 / 100;
                         previousTime = currTime;
                         base.Dispatcher.Invoke(DispatcherPriority.Background,
                         new DispatcherOperationCallback(e =>{    
@@ -383,7 +383,7 @@ namespace RecoveRx
                             return null; }), null);
                         // The step index is reported as progress, so the progress bar maximum is
                         // dwRange, set above.
-                        FormatWorker.ReportProgress(((int)i));
+                        FormatWorker.ReportProgress((int)i);
                     }
                 }
                 DiskBench.DeviceIoControl(driveHandle, DiskBench.FSCTL_UNLOCK_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, out retVal, IntPtr.Zero);
@@ -571,9 +571,9 @@ namespace RecoveRx
         /// </summary>
         void GetUSBStorage()
         {
-            DriveInfo[] Drives = DriveInfo.GetDrives();
+            DriveInfo[] drives = DriveInfo.GetDrives();
             USBVolumeList.Clear();
-            foreach (var info in Drives)
+            foreach (var info in drives)
             {
                 if ((info.DriveType == DriveType.Removable) && (info.IsReady))
                 {
@@ -676,7 +676,7 @@ namespace RecoveRx
                 disk_list_ptr = TestDisk.hd_parse_dll(disk_list_ptr, disk_number, testFlag);
                 disk_list = (TestDisk.list_disk_t)Marshal.PtrToStructure(disk_list_ptr, typeof(TestDisk.list_disk_t));
             }
-            catch (System.Exception ex)
+            catch (Exception)
             {
                 Thread.Sleep(2000);
                 try
@@ -763,12 +763,12 @@ namespace RecoveRx
         /// </summary>
         private void AddDiskToDiskListView()
         {
-            bool flag = true;
+            bool isNew = true;
             this.WMIDiskList = new List<TestDisk.device_type>();
             
-            DriveInfo[] Drives = DriveInfo.GetDrives();
+            DriveInfo[] drives = DriveInfo.GetDrives();
 
-            foreach (var info in Drives)
+            foreach (var info in drives)
             {
                 if(info.IsReady && info.TotalSize > 0)
                 {
@@ -779,16 +779,16 @@ namespace RecoveRx
                         {
                             if (device.DeviceID == physicalName)
                             {                                    
-                                // A physical drive with several volumes is added only once. flag
+                                // A physical drive with several volumes is added only once. isNew
                                 // is reset after each volume.
-                                flag = false;
+                                isNew = false;
                             }
                         }
-                        if (flag)
+                        if (isNew)
                         {
                             this.WMIDiskList.Add(new TestDisk.device_type() { DeviceID = physicalName, MediaType = info.DriveType.ToString() });
                         }
-                        flag = true;                            
+                        isNew = true;                            
                     }
                 }                   
             }
@@ -857,8 +857,8 @@ namespace RecoveRx
         /// </summary>
         private bool CheckSavePath()
         {
-            string getPath = MainWindow.GetPhysicalDrive(savePathTextBox.Text.Substring(0, 2));
-            if (getPath.ToUpper() == this.currentDisk.device.ToUpper())
+            string physicalDrive = MainWindow.GetPhysicalDrive(savePathTextBox.Text.Substring(0, 2));
+            if (physicalDrive.ToUpper() == this.currentDisk.device.ToUpper())
             {
                 return false;
             }
@@ -872,16 +872,16 @@ namespace RecoveRx
             string condition = "ASSOCIATORS OF {Win32_LogicalDisk.DeviceID='"
             + EscapeWqlString(driveLetter) + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
 
-            ManagementObjectSearcher thisDisk = new ManagementObjectSearcher(condition);
-            ManagementObjectCollection partitions = thisDisk.Get();
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(condition);
+            ManagementObjectCollection partitions = searcher.Get();
 
             foreach (ManagementObject part in partitions)
             {
                 condition = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='"
                 + EscapeWqlString(Convert.ToString(part["DeviceID"])) + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
 
-                thisDisk = new ManagementObjectSearcher(condition);
-                ManagementObjectCollection physicalDisk = thisDisk.Get();
+                searcher = new ManagementObjectSearcher(condition);
+                ManagementObjectCollection physicalDisk = searcher.Get();
 
                 foreach (ManagementObject physDisk in physicalDisk)
                 {

@@ -120,7 +120,7 @@ namespace RecoveRx
         #endregion
 
 
-        #region      formartTabItem
+        #region      formatTabItem
 
         private void DiskComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -230,7 +230,7 @@ namespace RecoveRx
 
             // The insert position is taken before any rows are added. Partition rows then go in
             // one after another right below the clicked disk.
-            int j = DiskListView.Items.IndexOf(item) + 1;
+            int insertIndex = DiskListView.Items.IndexOf(item) + 1;
             if (DiskListView.SelectedIndex >= 0 && DiskList.Count > 0)
             {
                 ScanPartition(DiskList[DiskListView.SelectedIndex]);
@@ -250,7 +250,7 @@ namespace RecoveRx
                     // partitionCount and expandIndex must match the rows inserted below, because
                     // the collapse step and the partition click handler both rely on them.
                     partitionCount = PartitionList.Count;
-                    expandIndex = j;
+                    expandIndex = insertIndex;
                     expandItem = item;
                     for (int i = 0; i < PartitionList.Count; i++)
                     {
@@ -289,7 +289,7 @@ namespace RecoveRx
                         else
                             listItem.formatLabel.Content = "Unknown";
                         listItem.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(partitionItem_PreviewMouseLeftButtonUp);
-                        DiskListView.Items.Insert(j++, listItem);
+                        DiskListView.Items.Insert(insertIndex++, listItem);
                     }
                 }
             }
@@ -551,7 +551,7 @@ namespace RecoveRx
             }
             catch
             {
-                System.Windows.MessageBoxResult result = System.Windows.MessageBox.Show(language.Rec_fileTypeError, language.Main_warning, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                System.Windows.MessageBox.Show(language.Rec_fileTypeError, language.Main_warning, MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
 
@@ -674,7 +674,7 @@ namespace RecoveRx
         private void formatButton_Click(object sender, RoutedEventArgs e)
         {
 
-            String[] s = { DiskComboBox.Text, volumnLabelTextBox.Text };
+            String[] formatArguments = { DiskComboBox.Text, volumnLabelTextBox.Text };
 
             if (ComRadioButton.IsChecked == true)
                 isCompleteFormat = true;
@@ -698,7 +698,7 @@ namespace RecoveRx
             // The UI is switched to its formatting state before the worker starts, and the worker
             // receives the drive text and the label.
             FormatUISetting(false);
-            FormatWorker.RunWorkerAsync(s);
+            FormatWorker.RunWorkerAsync(formatArguments);
         }
 
         private void volumnLabelTextBox_PreviewKeyDown(object sender, KeyEventArgs e)

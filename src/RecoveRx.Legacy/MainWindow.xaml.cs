@@ -379,8 +379,8 @@ namespace RecoveRx
         {
             // The argument must be a string array with at least two elements. The first two are
             // passed to FormatMain, and any others are ignored.
-            string[] str = (string[])e.Argument;
-            e.Result = FormatMain(str[0], str[1]);
+            string[] formatArguments = (string[])e.Argument;
+            e.Result = FormatMain(formatArguments[0], formatArguments[1]);
         }
 
         private void FormatWorker_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)

@@ -485,23 +485,23 @@ namespace RecoveRx
 		/// </summary>
 		public static void Recovery(TestDisk.disk_t disk, TestDisk.partition_t partition, string savePath, byte[] option)
 		{
-			TestDisk.init_search_space_dll(ref disk, ref partition);
+			init_search_space_dll(ref disk, ref partition);
 			// The path is encoded as UTF-8 with a trailing zero byte, which ends the string for
 			// native code.
 			byte[] bytes = Encoding.UTF8.GetBytes(savePath + "\0");
 			// The array is pinned so its address stays valid while native code reads it for the
 			// rest of this call. The handle is freed once the recovery returns.
-			GCHandle gCHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-			IntPtr savePath2 = gCHandle.AddrOfPinnedObject();
+			GCHandle pinnedPath = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+			IntPtr savePathPointer = pinnedPath.AddrOfPinnedObject();
 			// The option bytes are copied to unmanaged memory because init_options takes a raw
 			// pointer. The buffer length equals option.Length, and the memory is released once the
 			// recovery returns.
-			IntPtr intPtr = Marshal.AllocHGlobal(option.Length);
-			Marshal.Copy(option, 0, intPtr, option.Length);
-			TestDisk.init_options(intPtr);
-			TestDisk.photorec_dll(savePath2, ref disk, ref partition);
-			gCHandle.Free();
-			Marshal.FreeHGlobal(intPtr);
+			IntPtr optionBuffer = Marshal.AllocHGlobal(option.Length);
+			Marshal.Copy(option, 0, optionBuffer, option.Length);
+			init_options(optionBuffer);
+			photorec_dll(savePathPointer, ref disk, ref partition);
+			pinnedPath.Free();
+			Marshal.FreeHGlobal(optionBuffer);
 		}
 	}
 }
