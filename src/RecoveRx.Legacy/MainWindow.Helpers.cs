@@ -230,13 +230,13 @@ namespace RecoveRx
         {
             int len = Marshal.SizeOf(obj);
 
-            IntPtr i = Marshal.AllocHGlobal(len);
+            IntPtr buffer = Marshal.AllocHGlobal(len);
 
-            Marshal.Copy(bytearray, 0, i, len);
+            Marshal.Copy(bytearray, 0, buffer, len);
 
-            obj = Marshal.PtrToStructure(i, obj.GetType());
+            obj = Marshal.PtrToStructure(buffer, obj.GetType());
 
-            Marshal.FreeHGlobal(i);
+            Marshal.FreeHGlobal(buffer);
         }
 
         /// <summary>

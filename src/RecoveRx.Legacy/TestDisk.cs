@@ -40,7 +40,7 @@ namespace RecoveRx
 
 		public struct alloc_data_t
 		{
-			public TestDisk.td_list_head list;
+			public td_list_head list;
 
 			public ulong start;
 
@@ -89,7 +89,7 @@ namespace RecoveRx
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
 			public string description_short_txt;
 
-			private TestDisk.CHSgeometry_t geom;
+			private CHSgeometry_t geom;
 
 			public ulong disk_size;
 
@@ -105,17 +105,17 @@ namespace RecoveRx
 			[MarshalAs(UnmanagedType.LPStr)]
 			public string fw_rev;
 
-			public TestDisk.disk_t.descriptionDelegate description;
+			public descriptionDelegate description;
 
-			public TestDisk.disk_t.description_shortDelegate description_short;
+			public description_shortDelegate description_short;
 
-			public TestDisk.disk_t.preadDelegate pread;
+			public preadDelegate pread;
 
-			public TestDisk.disk_t.pwriteDelegate pwrite;
+			public pwriteDelegate pwrite;
 
-			public TestDisk.disk_t.syncDelegate sync;
+			public syncDelegate sync;
 
-			public TestDisk.disk_t.cleanDelegate clean;
+			public cleanDelegate clean;
 
 			public IntPtr arch;
 
@@ -210,7 +210,7 @@ namespace RecoveRx
 
 			public int enable_by_default;
 
-			public TestDisk.file_hint_t.register_header_checkDelegate register_header_check;
+			public register_header_checkDelegate register_header_check;
 		}
 
 		public struct file_stat_t
@@ -268,9 +268,9 @@ namespace RecoveRx
 
 			public uint blocksize;
 
-			public TestDisk.efi_guid_t part_uuid;
+			public efi_guid_t part_uuid;
 
-			public TestDisk.efi_guid_t part_type_gpt;
+			public efi_guid_t part_type_gpt;
 
 			public uint part_type_humax;
 
@@ -282,13 +282,13 @@ namespace RecoveRx
 
 			public uint part_type_xbox;
 
-			public TestDisk.upart_type_t upart_type;
+			public upart_type_t upart_type;
 
-			public TestDisk.status_type_t status;
+			public status_type_t status;
 
 			public uint order;
 
-			public TestDisk.errcode_type_t errcode;
+			public errcode_type_t errcode;
 
 			public IntPtr arch;
 		}
@@ -326,7 +326,7 @@ namespace RecoveRx
 
 			public uint pass;
 
-			public TestDisk.photorec_status_t status;
+			public photorec_status_t status;
 
 			public long real_start_time;
 
@@ -458,13 +458,13 @@ namespace RecoveRx
 		public static extern IntPtr hd_parse_dll(IntPtr list_disk, int verbose, int testdisk_mode);
 
 		[DllImport("TestDisk.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "autodetect_arch")]
-		public static extern IntPtr autodetect_arch(ref TestDisk.disk_t list_disk);
+		public static extern IntPtr autodetect_arch(ref disk_t list_disk);
 
 		[DllImport("TestDisk.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "init_search_space_dll")]
-		public static extern void init_search_space_dll(ref TestDisk.disk_t disk_car, ref TestDisk.partition_t partition);
+		public static extern void init_search_space_dll(ref disk_t disk_car, ref partition_t partition);
 
 		[DllImport("TestDisk.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "photorec_dll")]
-		public static extern int photorec_dll(IntPtr savePath, ref TestDisk.disk_t disk_car, ref TestDisk.partition_t partition);
+		public static extern int photorec_dll(IntPtr savePath, ref disk_t disk_car, ref partition_t partition);
 
 		[DllImport("TestDisk.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "setWindowParent")]
 		public static extern void setWindowParent(IntPtr hwnd);
@@ -483,7 +483,7 @@ namespace RecoveRx
 		/// and then the blocking photorec_dll call runs. disk and partition are passed by ref, so
 		/// native changes reach only these local copies, not the caller's copies.
 		/// </summary>
-		public static void Recovery(TestDisk.disk_t disk, TestDisk.partition_t partition, string savePath, byte[] option)
+		public static void Recovery(disk_t disk, partition_t partition, string savePath, byte[] option)
 		{
 			init_search_space_dll(ref disk, ref partition);
 			// The path is encoded as UTF-8 with a trailing zero byte, which ends the string for

@@ -653,7 +653,7 @@ namespace recoverx.Pages
                     Console.WriteLine(ex.ToString());
                 }
 
-                string[] recData = new string[2];
+                string[] formatArguments = new string[2];
                 // isMultiDisk is set when the combo text contains a comma after the first
                 // character, meaning several letters on one physical disk.
                 if (DiskComboBox.Text.IndexOf(",") != 0 && DiskComboBox.Text.IndexOf(",") != -1)
@@ -664,8 +664,8 @@ namespace recoverx.Pages
                 {
                     isMultiDisk = false;
                 }
-                recData[0] = DiskComboBox.Text;
-                recData[1] = volumnLabelTextBox.Text;
+                formatArguments[0] = DiskComboBox.Text;
+                formatArguments[1] = volumnLabelTextBox.Text;
                 //充滿
                 if (ComRadioButton.IsChecked == true)
                 {
@@ -801,7 +801,7 @@ namespace recoverx.Pages
                 FormatUISetting(false);
                 //INITIAL THE .NET->C++ FUNC CALL
                 global_var.isFormating = true;
-                FormatWorker.RunWorkerAsync(recData);
+                FormatWorker.RunWorkerAsync(formatArguments);
 
                 try
                 {
@@ -832,8 +832,8 @@ namespace recoverx.Pages
         }
         private void FormatWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            string[] arr = (string[])e.Argument;
-            e.Result = FormatMain(arr[0], arr[1]);
+            string[] formatArguments = (string[])e.Argument;
+            e.Result = FormatMain(formatArguments[0], formatArguments[1]);
         }
 
         private void FormatWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
