@@ -701,8 +701,8 @@ namespace RecoveRx
                     while (disk_list.next != IntPtr.Zero)
                     {
                         disk_list = (TestDisk.list_disk_t)Marshal.PtrToStructure(disk_list.next, typeof(TestDisk.list_disk_t));
-                        TestDisk.disk_t temp = (TestDisk.disk_t)Marshal.PtrToStructure(disk_list.disk, typeof(TestDisk.disk_t));
-                        DiskList.Add(temp);
+                        TestDisk.disk_t nextDisk = (TestDisk.disk_t)Marshal.PtrToStructure(disk_list.disk, typeof(TestDisk.disk_t));
+                        DiskList.Add(nextDisk);
                     }
                 }
             }
@@ -719,8 +719,8 @@ namespace RecoveRx
                         while (disk_list.next != IntPtr.Zero)
                         {
                             disk_list = (TestDisk.list_disk_t)Marshal.PtrToStructure(disk_list.next, typeof(TestDisk.list_disk_t));
-                            TestDisk.disk_t temp = (TestDisk.disk_t)Marshal.PtrToStructure(disk_list.disk, typeof(TestDisk.disk_t));
-                            DiskList.Add(temp);
+                            TestDisk.disk_t nextDisk = (TestDisk.disk_t)Marshal.PtrToStructure(disk_list.disk, typeof(TestDisk.disk_t));
+                            DiskList.Add(nextDisk);
                         }
                     }
                 }

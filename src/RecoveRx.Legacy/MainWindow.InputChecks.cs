@@ -265,7 +265,7 @@ namespace RecoveRx
                         isLabelWarningShown = true;
                         MessageBox.Show(language.For_labelErr, language.Main_warning, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         isLabelWarningShown = false;
-                        base.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, (DispatcherOperationCallback)(paramel =>
+                        base.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, (DispatcherOperationCallback)(param0 =>
                         {
                             // Invoke runs synchronously, so i still holds the offending index when
                             // the character is removed. Only the first bad character is removed

@@ -285,24 +285,24 @@ namespace RecoveRx
 		/// </summary>
 		public bool CheckSelectItems()
 		{
-			bool flag = false;
+			bool hasSelected = false;
 			for (int i = 0; i < this.picture.Length; i++)
 			{
-				flag |= this.picture[i].IsChecked;
+				hasSelected |= this.picture[i].IsChecked;
 			}
 			for (int i = 0; i < this.video.Length; i++)
 			{
-				flag |= this.video[i].IsChecked;
+				hasSelected |= this.video[i].IsChecked;
 			}
 			for (int i = 0; i < this.document.Length; i++)
 			{
-				flag |= this.document[i].IsChecked;
+				hasSelected |= this.document[i].IsChecked;
 			}
 			for (int i = 0; i < this.others.Length; i++)
 			{
-				flag |= this.others[i].IsChecked;
+				hasSelected |= this.others[i].IsChecked;
 			}
-			return flag;
+			return hasSelected;
 		}
 	}
 }
